@@ -2,7 +2,6 @@ using System.Windows.Forms;
 
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.UI;
-using ABB.Robotics.RobotStudio.Graphics;
 using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Environment;

@@ -63,7 +63,7 @@ namespace RobotStudio.UI.SmartComponents
 
             // Errors set in ValidateInput are warnings about doubtful pairings, so a warning icon
             // replaces the default error icon.
-            errorProvider1.Icon = Icon.FromHandle(Images.Warning.GetHicon());
+            errorProvider1.Icon = System.Drawing.Icon.FromHandle(Images.Warning.GetHicon());
         }
 
         private ProjectObject SelectedSource

@@ -1,4 +1,4 @@
-using DRAVEVIOInternal.GUISupport;
+using ABBInternal.GUISupport;
 using RobotStudio.Services.Controller;
 using RobotStudio.Services.RobApi;
 using RobotStudio.Services.RobApi.Retained;
@@ -9,10 +9,10 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using DRAVEVIO.Robotics.RobotStudio;
-using DRAVEVIO.Robotics.RobotStudio.Environment;
-using static DRAVEVIO.Robotics.RobotStudio.Selection;
-using DRAVEVIO.Robotics.RobotStudio.Stations;
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Environment;
+using static ABB.Robotics.RobotStudio.Selection;
+using ABB.Robotics.RobotStudio.Stations;
 using System.ComponentModel;
 using Forms = System.Windows.Forms;
 
@@ -392,7 +392,7 @@ namespace RobotStudio.UI.SmartComponents
 
 		void ComponentDesigner_ProjectObjectChanged(object sender, ProjectObjectChangedEventArgs e)
 		{
-			if (e.ChangedObject == Component && (e.ChangeType == ProjectObjectChangeType.ParentChanged || e.ChangeType == ProjectObjectChangeType.NameChanged))
+			if (e.ChangedObject == Component && (e.ChangeType == ProjectObjectChangeType.ParentChanged || e.ChangeType == ProjectObjectChangeType.Rename))
 			{
 				InitContents();
 			}
@@ -1047,7 +1047,13 @@ namespace RobotStudio.UI.SmartComponents
 
 		private void AddInput_Click(object sender, RoutedEventArgs e)
 		{
-			SignalControl dlg = new SignalControl(((VmComponent)DataContext).Component, null, new DRAVEVIO.Robotics.RobotStudio.Stations.IOSignalType[] { DRAVEVIO.Robotics.RobotStudio.Stations.IOSignalType.DigitalInput, DRAVEVIO.Robotics.RobotStudio.Stations.IOSignalType.DigitalGroupInput, DRAVEVIO.Robotics.RobotStudio.Stations.IOSignalType.AnalogInput });
+			SignalControl dlg = new SignalControl(((VmComponent)DataContext).Component, null, new ABB.Robotics.RobotStudio.Stations.IOSignalType[] { ABB.Robotics.RobotStudio.Stations.IOSignalType.DigitalInput, ABB.Robotics.RobotStudio.Stations.IOSignalType.DigitalGroupInput, ABB.Robotics.RobotStudio.Stations.IOSignalType.AnalogInput });
+			DialogBox.Show(dlg, global::RobotStudio.UI.SmartComponents.Resources.AddSignals);
+		}
+
+		private void AddOutput_Click(object sender, RoutedEventArgs e)
+		{
+			SignalControl dlg = new SignalControl(((VmComponent)DataContext).Component, null, new ABB.Robotics.RobotStudio.Stations.IOSignalType[] { ABB.Robotics.RobotStudio.Stations.IOSignalType.DigitalOutput, ABB.Robotics.RobotStudio.Stations.IOSignalType.DigitalGroupOutput, ABB.Robotics.RobotStudio.Stations.IOSignalType.AnalogOutput });
 			DialogBox.Show(dlg, global::RobotStudio.UI.SmartComponents.Resources.AddSignals);
 		}
 
@@ -1071,7 +1077,7 @@ namespace RobotStudio.UI.SmartComponents
 			{
 				if (srcObj is RsIrc5Controller)
 				{
-					var ci = VcManager.GetConfigData((DRAVEVIO.Robotics.RobotStudio.Stations.RsIrc5Controller)srcObj);
+					var ci = VcManager.GetConfigData((ABB.Robotics.RobotStudio.Stations.RsIrc5Controller)srcObj);
 					if (ci != null)
 					{
 						var ioc = ci.IOConfiguration;
@@ -1131,7 +1137,7 @@ namespace RobotStudio.UI.SmartComponents
 				RobRetainedIOSignal robSignal = signalObj as RobRetainedIOSignal;
 				if (robSignal != null)
 				{
-					return robSignal.Type == RobIOSignalType.Binary || robSignal.Type == RobIOSignalType.Digital ? 0 : (robSignal.Type == RobIOSignalType.AnalogInput || robSignal.Type == RobIOSignalType.AnalogOutput ? 1 : 2);
+					return robSignal.Type == RobIOSignalType.DigitalInput || robSignal.Type == RobIOSignalType.DigitalOutput ? 0 : (robSignal.Type == RobIOSignalType.AnalogInput || robSignal.Type == RobIOSignalType.AnalogOutput ? 1 : 2);
 				}
 				else
 				{

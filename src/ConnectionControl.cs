@@ -89,13 +89,13 @@ namespace RobotStudio.UI.SmartComponents
             {
                 filter.Add(IOSignalType.DigitalInput);
                 filter.Add(IOSignalType.AnalogInput);
-                filter.Add(IOSignalType.GroupInput);
+                filter.Add(IOSignalType.DigitalGroupInput);
             }
             else
             {
                 filter.Add(IOSignalType.DigitalOutput);
                 filter.Add(IOSignalType.AnalogOutput);
-                filter.Add(IOSignalType.GroupOutput);
+                filter.Add(IOSignalType.DigitalGroupOutput);
             }
 
             UpdateSignalCombo(_comboSourceSignal, SelectedSource, filter);
@@ -146,10 +146,10 @@ namespace RobotStudio.UI.SmartComponents
                     filter.Add(IOSignalType.DigitalOutput);
                 else if (sourceType.Value == IOSignalType.DigitalOutput)
                     filter.Add(IOSignalType.DigitalInput);
-                else if (sourceType.Value == IOSignalType.GroupInput)
-                    filter.Add(IOSignalType.GroupOutput);
-                else if (sourceType.Value == IOSignalType.GroupOutput)
-                    filter.Add(IOSignalType.GroupInput);
+                else if (sourceType.Value == IOSignalType.DigitalGroupInput)
+                    filter.Add(IOSignalType.DigitalGroupOutput);
+                else if (sourceType.Value == IOSignalType.DigitalGroupOutput)
+                    filter.Add(IOSignalType.DigitalGroupInput);
                 else if (sourceType.Value == IOSignalType.AnalogInput)
                     filter.Add(IOSignalType.AnalogOutput);
                 else if (sourceType.Value == IOSignalType.AnalogOutput)

@@ -2,13 +2,12 @@ using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Diagnostics;
 using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Project;
+using static ABB.Robotics.RobotStudio.Project;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;
 using ABB.Robotics.RobotStudio.UI;
 using ABBInternal.GUISupport;
 using RobotStudio.API.Internal;
-using RobotStudio.UI.SmartComponents.Properties;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -530,7 +529,7 @@ namespace RobotStudio.UI.SmartComponents
         digitalButton.Click += new EventHandler(this.SignalControl_Clicked);
         control = (Control) digitalButton;
       }
-      else if (signal.SignalType == IOSignalType.GroupInput || signal.SignalType == IOSignalType.GroupOutput)
+      else if (signal.SignalType == IOSignalType.DigitalGroupInput || signal.SignalType == IOSignalType.DigitalGroupOutput)
       {
         NumericButton numericButton = new NumericButton(false);
         numericButton.Clicked += new EventHandler(this.SignalControl_Clicked);
@@ -685,7 +684,7 @@ namespace RobotStudio.UI.SmartComponents
       this._panelProperties = new Panel();
       this._panelSignals = new Panel();
       this.updateTimer = new Timer(this.components);
-      this.errorProvider1.BeginInit();
+      ((ISupportInitialize) this.errorProvider1).BeginInit();
       this.SuspendLayout();
       this.errorProvider1.ContainerControl = (ContainerControl) this;
       this.imageList1.ColorDepth = ColorDepth.Depth8Bit;
@@ -721,7 +720,7 @@ namespace RobotStudio.UI.SmartComponents
       this.SelectionChanged += new EventHandler(this.DynamicPropertyEditor_SelectionChanged);
       this.Activate += new EventHandler(this.DynamicPropertyEditor_Activate);
       this.Deactivate += new EventHandler(this.DynamicPropertyEditor_Deactivate);
-      this.errorProvider1.EndInit();
+      ((ISupportInitialize) this.errorProvider1).EndInit();
       this.ResumeLayout(false);
     }
   }

@@ -421,7 +421,7 @@ namespace RobotStudio.UI.SmartComponents
       if(connector == null)
         return null;
       var info = new ConnectorInfo();
-      DesignerItem designerItem = DesignerCanvas.GetDesignerItem(connector);
+      FrameworkElement designerItem = DesignerCanvas.GetDesignerItem(connector);
       if(designerItem != null)
       {
         info.Orientation = (target ? ConnectorOrientation.Left : ConnectorOrientation.Right);

@@ -353,6 +353,65 @@ static class PropertyValueControl
 		return null;
 	}
 
+	/// <summary>
+	/// Shows the value in a control CreateControl built for the type; the inverse of
+	/// GetControlValue. A value that does not convert to the type throws.
+	/// </summary>
+	internal static void UpdateControlValue(Control ctl, Type type, object value)
+	{
+		if (ctl is ComboBox)
+		{
+			string s = Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+			foreach (ComboItem item in ((ComboBox)ctl).Items)
+				if (item.Value == s)
+					((ComboBox)ctl).SelectedItem = item;
+		}
+		else if (type == typeof(double) || type == typeof(float))
+		{
+			if (ctl is NumericTextBox)
+				((NumericTextBox)ctl).Value = Convert.ToDouble(value);
+			else
+				((ABBInternal.GUISupport.SliderEx)ctl).Value = Convert.ToDouble(value);
+		}
+		else if (type == typeof(Int32) || type == typeof(Int16))
+		{
+			((NumericUpDown)ctl).Value = Convert.ToDecimal(value);
+		}
+		else if (type == typeof(bool))
+		{
+			((CheckBox)ctl).Checked = (bool)value;
+		}
+		else if (type == typeof(Vector3))
+		{
+			Vector3 v = (Vector3)value;
+			if (ctl is DirectionControl)
+				((DirectionControl)ctl).Value = v;
+			else if (ctl is PositionControl)
+				((PositionControl)ctl).Value = v;
+			else if (ctl is OrientationControl)
+				((OrientationControl)ctl).Value = v;
+			else
+			{
+				NumericTextBoxArray arr = (NumericTextBoxArray)ctl;
+				arr[0].Value = v.X;
+				arr[1].Value = v.Y;
+				arr[2].Value = v.Z;
+			}
+		}
+		else if (type == typeof(string))
+		{
+			((TextBox)ctl).Text = (string)value;
+		}
+		else if (type == typeof(Color))
+		{
+			((Button)ctl).BackColor = (Color)value;
+		}
+		else if (ctl is ObjectSelectionControl)
+		{
+			((ObjectSelectionControl)ctl).SelectedObject = value;
+		}
+	}
+
 	class ValueFilter
 	{
 		Regex _regex;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ABBInternal.GUISupport;
 using RobotStudio.Services.RobApi;
-using RobotStudio.UI.SmartComponents.Properties;
 
 namespace RobotStudio.UI.SmartComponents {
     internal partial class Shared : ResourceDictionary {

@@ -160,8 +160,8 @@ namespace RobotStudio.UI.SmartComponents
                     if (int.TryParse(textBoxValue.Text, out intValue) && (intValue == 1 || intValue == 0))
                         return intValue;
                     break;
-                case IOSignalType.GroupInput:
-                case IOSignalType.GroupOutput:
+                case IOSignalType.DigitalGroupInput:
+                case IOSignalType.DigitalGroupOutput:
                     int intValue2;
                     if (int.TryParse(textBoxValue.Text, out intValue2))
                         return intValue2;

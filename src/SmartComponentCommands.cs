@@ -9,7 +9,7 @@ using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Diagnostics;
 using ABB.Robotics.RobotStudio.Stations.Forms;
-using ABB.Robotics.RobotStudio.Selection;
+using static ABB.Robotics.RobotStudio.Selection;
 using RobotStudio.Services.RobApi;
 using RobotStudio.Services.Modeling;
 using RobotStudio.API.Internal;
@@ -42,21 +42,21 @@ namespace RobotStudio.UI.SmartComponents
             switch (e.ErrorCode)
             {
                 case ErrorCode.IllegalIOConnection:
-                    message = string.Format(Properties.Resources.IllegalIOConnection, e.Strings[0]);
+                    message = string.Format(Resources.IllegalIOConnection, e.Strings[0]);
                     break;
                 case ErrorCode.IllegalPropertyBinding:
-                    message = string.Format(Properties.Resources.IllegalPropertyBinding, e.Strings[0]);
+                    message = string.Format(Resources.IllegalPropertyBinding, e.Strings[0]);
                     break;
                 case ErrorCode.CodeBehindNotFound:
-                    message = string.Format(Properties.Resources.CodeBehindNotFound, e.Strings[0]);
+                    message = string.Format(Resources.CodeBehindNotFound, e.Strings[0]);
                     break;
                 case ErrorCode.CodeBehindException:
-                    message = string.Format(Properties.Resources.CodeBehindException, e.Strings[0]);
+                    message = string.Format(Resources.CodeBehindException, e.Strings[0]);
                     break;
                 case ErrorCode.IllegalSignalConnection:
                     // A localized text is looked up by the name of the validation result; only
                     // when none exists is the exception used to describe the failure.
-                    text2 = Properties.Resources.ResourceManager.GetString(e.ValidationInfo.Result.ToString());
+                    text2 = Resources.ResourceManager.GetString(e.ValidationInfo.Result.ToString());
                     if (string.IsNullOrEmpty(text2) && e.Exception != null)
                     {
                         if (e.Exception is System.Runtime.InteropServices.COMException)
@@ -67,7 +67,7 @@ namespace RobotStudio.UI.SmartComponents
                             // "80004005".
                             if (coMErrorCode == unchecked((int)0xC004841C))
                             {
-                                text2 = Properties.Resources.CheckAccessRights;
+                                text2 = Resources.CheckAccessRights;
                             }
                             else
                             {
@@ -90,18 +90,18 @@ namespace RobotStudio.UI.SmartComponents
                         text2 = text2 + " - " + e.ValidationInfo.ErrorMessage;
                     }
 
-                    message = string.Format(Properties.Resources.ConnectionFailed, e.Strings[0], text2);
+                    message = string.Format(Resources.ConnectionFailed, e.Strings[0], text2);
                     break;
                 case ErrorCode.IllegalPropertyConnection:
-                    text2 = Properties.Resources.ResourceManager.GetString(e.ValidationInfo.Result.ToString());
+                    text2 = Resources.ResourceManager.GetString(e.ValidationInfo.Result.ToString());
                     if (!string.IsNullOrEmpty(e.ValidationInfo.ErrorMessage))
                     {
                         text2 = text2 + " - " + e.ValidationInfo.ErrorMessage;
                     }
-                    message = string.Format(Properties.Resources.BindingFailed, e.Strings[0], text2);
+                    message = string.Format(Resources.BindingFailed, e.Strings[0], text2);
                     break;
                 case ErrorCode.CodeBehindSkippedVerification:
-                    message = string.Format(Properties.Resources.CodeBehindSkippedVerification, e.Strings[0]);
+                    message = string.Format(Resources.CodeBehindSkippedVerification, e.Strings[0]);
                     severity = LogMessageSeverity.Warning;
                     break;
                 default:
@@ -314,7 +314,7 @@ namespace RobotStudio.UI.SmartComponents
                         // component locked.
                         if (selSC.Attributes.TryGetValue("PasswordHash", out hash))
                         {
-                            if (DialogBox.Show(new PasswordControl(Properties.Resources.UnlockMessage, false) { Verify = delegate(string s) { return ABBInternal.GUISupport.Services.VerifyHash(s, hash); } }) == DialogResult.Cancel)
+                            if (DialogBox.Show(new PasswordControl(Resources.UnlockMessage, false) { Verify = delegate(string s) { return ABBInternal.GUISupport.Services.VerifyHash(s, hash); } }) == DialogResult.Cancel)
                             {
                                 return;
                             }
@@ -328,7 +328,7 @@ namespace RobotStudio.UI.SmartComponents
                     }
                     else
                     {
-                        PasswordControl control2 = new PasswordControl(Properties.Resources.LockMessage, true);
+                        PasswordControl control2 = new PasswordControl(Resources.LockMessage, true);
                         if (DialogBox.Show(control2) == DialogResult.Cancel)
                         {
                             return;
@@ -382,7 +382,7 @@ namespace RobotStudio.UI.SmartComponents
                     {
                         // The state name serves as both the caption and the tag, so restoring
                         // depends on the names being unique keys in SavedStates.
-                        e.AddItem(state.Name, state.Name, Properties.Resources.SavedState, false, true, state.Time.ToString() + System.Environment.NewLine + state.Description);
+                        e.AddItem(state.Name, state.Name, Resources.SavedState, false, true, state.Time.ToString() + System.Environment.NewLine + state.Description);
                     }
                     break;
                 default:

@@ -14,7 +14,7 @@ using ABB.Robotics.RobotStudio.Stations.Forms;
 using ABBInternal.GUISupport;
 using ABB.Robotics.RobotStudio.UI;
 using ABB.Robotics.RobotStudio.Diagnostics;
-using ABB.Robotics.RobotStudio.Project;
+using static ABB.Robotics.RobotStudio.Project;
 using RobotStudio.Services.Controller;
 using ABB.Robotics.RobotStudio.Environment;
 using RobotStudio.Services.RobApi;
@@ -480,7 +480,7 @@ namespace RobotStudio.UI.SmartComponents {
             get { return null; }
         }
 
-        protected void UpdateObjectCombo(ComboBox combo, bool addParent, Type[] allowedTypes)
+        protected void UpdateObjectCombo(ComboBox combo, bool addParent, params Type[] allowedTypes)
         {
             UpdateObjectCombo(combo, this.Parent, addParent, allowedTypes);
         }
@@ -489,7 +489,7 @@ namespace RobotStudio.UI.SmartComponents {
         /// The parent is listed first when requested, followed by its direct graphic components.
         /// The combo is not cleared here, so the caller starts from an empty list.
         /// </summary>
-        internal static void UpdateObjectCombo(ComboBox combo, ProjectObject parent, bool addParent, Type[] allowedTypes)
+        internal static void UpdateObjectCombo(ComboBox combo, ProjectObject parent, bool addParent, params Type[] allowedTypes)
         {
             List<object> parts = new List<object>();
             if (addParent && parent != null)
@@ -514,7 +514,7 @@ namespace RobotStudio.UI.SmartComponents {
             }
         }
 
-        internal static void UpdatePropertyCombo(ComboBox combo, ProjectObject obj, bool isTarget, List<Type> sourceTypes)
+        internal static void UpdatePropertyCombo(ComboBox combo, ProjectObject obj, bool isTarget, List<Type> sourceTypes = null)
         {
             combo.Items.Clear();
             IHasDynamicProperties hdp = obj as IHasDynamicProperties;

@@ -11,6 +11,7 @@ using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.UI;
 using ABBInternal.StationLogic;
 using RobotStudio.API.Internal;
+using Frame = ABB.Robotics.RobotStudio.Stations.Frame;
 
 namespace RobotStudio.UI.SmartComponents
 {

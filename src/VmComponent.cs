@@ -16,7 +16,6 @@ using ABBInternal.GUISupport;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.RobApi;
 using RobotStudio.Services.RobApi.Retained;
-using RobotStudio.UI.SmartComponents.Properties;
 
 namespace RobotStudio.UI.SmartComponents {
     /// <summary>
