@@ -52,7 +52,7 @@ namespace RobotStudio.UI.SmartComponents {
 
         
         /// <summary>
-        ///   Looks up a localized string similar to Too large, reduced to {0}..
+        ///   Looks up a localized string similar to Value is above the maximum.
         /// </summary>
         internal static string AboveMax {
             get {
@@ -88,7 +88,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Values should be formatted as follows: &quot;1:Whole value===2:Other value===Empty&quot;. Enumeration items must be separated by &quot;===&quot;.
+        ///   Looks up a localized string similar to At least two values, separated by &apos;;&apos;.
         /// </summary>
         internal static string AllowedValuesHint {
             get {
@@ -106,7 +106,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to A {0} already exists..
+        ///   Looks up a localized string similar to Already exists.
         /// </summary>
         internal static string AlreadyExists {
             get {
@@ -115,7 +115,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Always trust Smart Components that contains Python code. (Not recommended).
+        ///   Looks up a localized string similar to Always trust this unsigned code behind (not recommended).
         /// </summary>
         internal static string AlwaysTrust {
             get {
@@ -124,7 +124,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Too small, increased to {0}..
+        ///   Looks up a localized string similar to Value is below the minimum.
         /// </summary>
         internal static string BelowMin {
             get {
@@ -133,7 +133,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Binding failed..
+        ///   Looks up a localized string similar to Binding {0} failed: {1}.
         /// </summary>
         internal static string BindingFailed {
             get {
@@ -142,7 +142,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Wrong type; value is rounded to {0}..
+        ///   Looks up a localized string similar to Wrong type; the value is rounded to an integer.
         /// </summary>
         internal static string BindingRoundWarning {
             get {
@@ -151,7 +151,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Wrong type; value is converted to {0}..
+        ///   Looks up a localized string similar to Wrong type; the value may not convert.
         /// </summary>
         internal static string BindingTypeWarning {
             get {
@@ -160,9 +160,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Can&apos;t connect to Station.
-        ///Command line: {0}
-        ///Command line exit code: {1}.
+        ///   Looks up a localized string similar to {0} can&apos;t be connected: the operator {1} does not use it.
         /// </summary>
         internal static string CantConnect {
             get {
@@ -177,9 +175,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Exception occurred in 
-        ///{0}
-        ///{1}..
+        ///   Looks up a localized string similar to Exception occurred in {0}.
         /// </summary>
         internal static string CodeBehindException {
             get {
@@ -188,7 +184,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Code behind file could not be found..
+        ///   Looks up a localized string similar to Code behind {0} could not be found.
         /// </summary>
         internal static string CodeBehindNotFound {
             get {
@@ -206,7 +202,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Code behind file is not signed. Digital signature verification was not performed..
+        ///   Looks up a localized string similar to Code behind of {0} is not signed. Digital signature verification was not performed.
         /// </summary>
         internal static string CodeBehindSkippedVerification {
             get {
@@ -215,7 +211,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection to Station failed.
+        ///   Looks up a localized string similar to Connection {0} failed: {1}.
         /// </summary>
         internal static string ConnectionFailed {
             get {
@@ -251,7 +247,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to 0.
+        ///   Looks up a localized string similar to Delay (ms).
         /// </summary>
         internal static string Delay {
             get {
@@ -269,7 +265,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Delete Item.
+        ///   Looks up a localized string similar to Delete {0}.
         /// </summary>
         internal static string DeleteItem {
             get {
@@ -314,7 +310,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Edit Item.
+        ///   Looks up a localized string similar to Edit {0}.
         /// </summary>
         internal static string EditItem {
             get {
@@ -417,7 +413,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Syntax error: {0}.
+        ///   Looks up a localized string similar to Syntax error in the expression.
         /// </summary>
         internal static string InvalidExpression {
             get {
@@ -462,7 +458,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Tried to change the property value by code, but value type is wrong..
+        ///   Looks up a localized string similar to Invalid value.
         /// </summary>
         internal static string InvalidValue {
             get {
@@ -503,7 +499,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to SmartComponent is locked..
+        ///   Looks up a localized string similar to Lock the component: enter a password, or leave it empty to lock it without one.
         /// </summary>
         internal static string LockMessage {
             get {
@@ -512,8 +508,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Do you want to delete the following bindings:
-        ///&quot;{0}&quot;.
+        ///   Looks up a localized string similar to Delete the bindings that use it as well?.
         /// </summary>
         internal static string MsgDeleteBindings {
             get {
@@ -522,8 +517,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Do you want to delete the following connections:
-        ///&quot;{0}&quot;.
+        ///   Looks up a localized string similar to Delete the connections that use it as well?.
         /// </summary>
         internal static string MsgDeleteConnections {
             get {
@@ -637,7 +631,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Custom properties.
+        ///   Looks up a localized string similar to Properties.
         /// </summary>
         internal static string Properties1 {
             get {
@@ -664,7 +658,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Can&apos;t find any property with specified name..
+        ///   Looks up a localized string similar to Can&apos;t find the property {0}.
         /// </summary>
         internal static string PropertyNotFound {
             get {
@@ -698,7 +692,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Transfer signal value.
+        ///   Looks up a localized string similar to A signal with the same name already exists.
         /// </summary>
         internal static string SignalExists {
             get {
@@ -741,7 +735,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to State already exists..
+        ///   Looks up a localized string similar to A state named {0} already exists. Replace it?.
         /// </summary>
         internal static string StateExists {
             get {
@@ -786,7 +780,7 @@ namespace RobotStudio.UI.SmartComponents {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to SmartComponent is unlocked..
+        ///   Looks up a localized string similar to Unlock the component: enter its password.
         /// </summary>
         internal static string UnlockMessage {
             get {
