@@ -288,9 +288,7 @@ namespace RobotStudio.UI.SmartComponents
                     }
                     break;
                 case "SaveProjectState":
-                    SaveStateControl control = new SaveStateControl(activeStation);
-                    string title = CommandBarButton.FromID(e.Id).Caption.Replace("...", "");
-                    ABBInternal.GUISupport.DialogBox.Show(ABB.Robotics.RobotStudio.Environment.UIEnvironment.MainWindow, control, title);
+                    ShowSaveStateDialog(activeStation, e.Id);
                     break;
                 case "SimulateObject":
                     if (selSC != null)
@@ -355,6 +353,17 @@ namespace RobotStudio.UI.SmartComponents
                 default:
                     break;
             }
+        }
+
+        /// <summary>
+        /// Kept out of cmd_ExecuteCommand: the dialog holds a WPF tree, and a runtime without WPF
+        /// still runs the other commands when only this method names it.
+        /// </summary>
+        static void ShowSaveStateDialog(Station activeStation, string id)
+        {
+            SaveStateControl control = new SaveStateControl(activeStation);
+            string title = CommandBarButton.FromID(id).Caption.Replace("...", "");
+            ABBInternal.GUISupport.DialogBox.Show(ABB.Robotics.RobotStudio.Environment.UIEnvironment.MainWindow, control, title);
         }
 
         static void grpCmd_ExecuteCommand(object sender, CommandGroupExecuteCommandEventArgs e)

@@ -39,7 +39,7 @@ namespace RobotStudio.UI.SmartComponents
         readonly Button _editConnection = new Button { Text = "Edit..." };
         readonly Button _deleteConnection = new Button { Text = "Delete" };
         ProjectObject _component;
-        ComponentDesignerAdapter _designer;
+        Control _designer;
 
         public SmartComponentDesigner()
         {
@@ -110,7 +110,7 @@ namespace RobotStudio.UI.SmartComponents
                 UpdateSignals(null, null);
                 UpdateConnections(null, null);
                 if (_designer != null)
-                    _designer.Context = value;
+                    ShowInDesigner(value);
                 ComponentChanged?.Invoke(this, EventArgs.Empty);
             }
         }
@@ -126,7 +126,7 @@ namespace RobotStudio.UI.SmartComponents
             Unsubscribe();
             _component = null;
             if (_designer != null)
-                _designer.Context = null;
+                ShowInDesigner(null);
         }
 
         void Subscribe()
@@ -227,14 +227,19 @@ namespace RobotStudio.UI.SmartComponents
         }
 
         /// <summary>
-        /// The WPF design view is created when its tab is first shown, so the other tabs work
-        /// where WPF can't load.
+        /// The WPF design view is created when its tab is first shown, and only these two
+        /// methods name it, so the other tabs work where WPF can't load.
         /// </summary>
         void CreateDesigner()
         {
             _designer = new ComponentDesignerAdapter { Dock = DockStyle.Fill };
             _designTab.Controls.Add(_designer);
-            _designer.Context = _component;
+            ShowInDesigner(_component);
+        }
+
+        void ShowInDesigner(ProjectObject obj)
+        {
+            ((ComponentDesignerAdapter)_designer).Context = obj;
         }
 
         static IEnumerable<T> Selected<T>(ListView list)
