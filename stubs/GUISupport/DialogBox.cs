@@ -146,8 +146,8 @@ namespace ABBInternal.GUISupport
 
     public static class AppConfiguration
     {
-        /// <summary>The folder of the component libraries, beside the stand-in's assembly.</summary>
-        public static string ABBLibraryDirectory => Path.Combine(Path.GetDirectoryName(typeof(AppConfiguration).Assembly.Location), "Library");
+        /// <summary>The folder of the component libraries, in the program's folder.</summary>
+        public static string ABBLibraryDirectory => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Library");
     }
 
     /// <summary>Blank placeholder pictures.</summary>
