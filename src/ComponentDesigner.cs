@@ -1039,7 +1039,7 @@ namespace RobotStudio.UI.SmartComponents
 			}
 			else if (e.Source is PathControl)
 			{
-				ContextMenu menu = FindResource("itemCtx") as ContextMenu;
+				ContextMenu menu = FindResource("ItemContextMenu") as ContextMenu;
 				menu.Tag = ((PathControl)e.Source).ConnectionOrBinding;
 				menu.IsOpen = true;
 			}

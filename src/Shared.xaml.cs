@@ -9,6 +9,14 @@ using RobotStudio.Services.RobApi;
 namespace RobotStudio.UI.SmartComponents {
     internal partial class Shared : ResourceDictionary {
         /// <summary>
+        /// The generated part has no constructor, so a dictionary merged as &lt;local:Shared /&gt;
+        /// loads its menu and wires its handlers only through this call.
+        /// </summary>
+        public Shared() {
+            InitializeComponent();
+        }
+
+        /// <summary>
         /// Signals and properties are found through the clicked item's DataContext, but connections
         /// and bindings through the menu's Tag. Each kind is checked on its own and nothing returns
         /// early.
