@@ -202,7 +202,9 @@ namespace RobotStudio.UI.SmartComponents
       // Apply is enabled only when at least one control is flagged as edited and no control in the
       // panel has an error. A single error disables it regardless of how many valid edits exist.
       bool flag = false;
-      foreach (Control control in this._panelProperties.Controls)
+      // A copy is enumerated, because an ErrorProvider may add its icon windows to the panel
+      // (Mono's does) when asked for a control's error.
+      foreach (Control control in this._panelProperties.Controls.Cast<Control>().ToArray())
       {
         if (control.Tag is bool && (bool) control.Tag)
           flag = true;
