@@ -4,13 +4,14 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
+using ABB.Robotics.RobotStudio.Diagnostics;
 using ABB.Robotics.RobotStudio.Stations;
 
 namespace ABB.Robotics.RobotStudio.Environment
 {
     internal class HostWindow : Form
     {
-        readonly ToolStrip _commandBar = new ToolStrip { Name = "commandBar" };
+        readonly ToolStrip _commandBar = new ToolStrip { Name = "commandBar", LayoutStyle = ToolStripLayoutStyle.Flow };
         readonly ToolStripButton _undo = new ToolStripButton("Undo") { Alignment = ToolStripItemAlignment.Right };
         readonly ToolStripButton _save = new ToolStripButton("Save") { Alignment = ToolStripItemAlignment.Right };
         readonly TabControl _documents = new TabControl { Name = "documents", Dock = DockStyle.Fill };
@@ -26,7 +27,8 @@ namespace ABB.Robotics.RobotStudio.Environment
             ToolArea toolArea = ToolControlManager.Area;
             toolArea.Dock = DockStyle.Right;
             toolArea.Width = 300;
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 220 };
+            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill };
+            Load += (s, e) => split.SplitterDistance = 220;
             split.Panel1.Controls.Add(_browser);
             split.Panel2.Controls.Add(_documents);
             split.Panel2.Controls.Add(toolArea);
@@ -46,21 +48,26 @@ namespace ABB.Robotics.RobotStudio.Environment
             Logger.MessageAdded += OnMessageAdded;
             Project.ActiveProjectChanged += (s, e) => ShowStation();
             Application.Idle += (s, e) => OnIdle();
+            Application.ThreadException += (s, e) => ApplicationLogger.LogException(e.Exception);
             _idleTimer.Tick += (s, e) => OnIdle();
             _idleTimer.Start();
             ShowStation();
         }
 
-        /// <summary>The active station gets its view: the host's 3D view, here a placeholder.</summary>
+        /// <summary>
+        /// The active station gets its view: the host's 3D view, here a placeholder. It is a
+        /// document window of the host's own, not one of the windows add-ins add and find.
+        /// </summary>
         void ShowStation()
         {
-            _stationView?.Close();
+            if (_stationView != null)
+                OnWindowRemoved(_stationView);
             _stationView = null;
             if (Project.ActiveProject is Station station)
             {
                 Label view = new Label { Text = "(3D view of " + station.Name + ")", TextAlign = ContentAlignment.MiddleCenter, BackColor = Color.White };
                 _stationView = new DocumentWindow("StationView", view) { Tag = station, Caption = station.Name };
-                UIEnvironment.Windows.Add(_stationView);
+                OnWindowAdded(_stationView);
             }
         }
 
@@ -209,7 +216,7 @@ namespace ABB.Robotics.RobotStudio.Environment
         {
             TreeNode node = new TreeNode(obj.Name) { Tag = obj };
             if (obj is IHasGraphicComponents parent)
-                node.Nodes.AddRange(parent.GraphicComponents.Select(CreateNode).ToArray());
+                node.Nodes.AddRange(parent.GraphicComponents.Where(c => (c as SmartComponent)?.UIVisible != false).Select(CreateNode).ToArray());
             if (obj is Station station)
                 node.Nodes.AddRange(station.Irc5Controllers.Select(CreateNode).ToArray());
             return node;
@@ -217,16 +224,18 @@ namespace ABB.Robotics.RobotStudio.Environment
 
         void SelectObject()
         {
+            TreeNode node = TreeView.SelectedNode;
+            _selecting = true;
             Selection.SelectedObjects.Clear();
-            if (TreeView.SelectedNode != null)
-                Selection.SelectedObjects.Add(TreeView.SelectedNode.Tag);
+            if (node != null)
+                Selection.SelectedObjects.Add(node.Tag);
+            _selecting = false;
         }
 
         void ShowSelection()
         {
-            object selected = Selection.SelectedObjects.SingleSelectedObject;
-            TreeNode node = Find(TreeView.Nodes, selected);
-            if (node == TreeView.SelectedNode)
+            TreeNode node = Find(TreeView.Nodes, Selection.SelectedObjects.SingleSelectedObject);
+            if (_selecting || node == TreeView.SelectedNode)
                 return;
             _selecting = true;
             TreeView.SelectedNode = node;

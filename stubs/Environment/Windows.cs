@@ -237,7 +237,18 @@ namespace ABB.Robotics.RobotStudio.Environment
             Controls.Add(_content);
             Controls.Add(_buttons);
             Controls.Add(_caption);
-            _apply.Click += (s, e) => Tool?.RaiseApply();
+            _apply.Click += (s, e) =>
+            {
+                Project.UndoContext.BeginUndoStep(_caption.Text);
+                try
+                {
+                    Tool?.RaiseApply();
+                }
+                finally
+                {
+                    Project.UndoContext.EndUndoStep();
+                }
+            };
             _close.Click += (s, e) => Close(Tool);
             Selection.SelectedObjects.ObjectAdded += (s, e) => OnSelectionChanged();
             Selection.SelectedObjects.ObjectRemoved += (s, e) => OnSelectionChanged();

@@ -6,6 +6,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using ABB.Robotics.RobotStudio;
 
 namespace ABBInternal.GUISupport
 {
@@ -77,7 +78,7 @@ namespace ABBInternal.GUISupport
                                 return;
                         }
                     }
-                    else if (dialogPage is IDialogPage syncPage && !syncPage.Apply())
+                    else if (dialogPage is IDialogPage syncPage && !Apply(syncPage, form.Text))
                     {
                         return;
                     }
@@ -86,6 +87,20 @@ namespace ABBInternal.GUISupport
                 DialogResult result = form.ShowDialog(owner);
                 form.Controls.Remove(page);
                 return result;
+            }
+        }
+
+        /// <summary>What the page changes is one undo step, named by the dialog's title.</summary>
+        static bool Apply(IDialogPage page, string caption)
+        {
+            Project.UndoContext.BeginUndoStep(caption);
+            try
+            {
+                return page.Apply();
+            }
+            finally
+            {
+                Project.UndoContext.EndUndoStep();
             }
         }
     }
