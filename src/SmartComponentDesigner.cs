@@ -26,15 +26,15 @@ namespace RobotStudio.UI.SmartComponents
         readonly Button _addProperty = new Button { Text = "Add..." };
         readonly Button _editProperty = new Button { Text = "Edit..." };
         readonly Button _deleteProperty = new Button { Text = "Delete" };
-        readonly Button _exposeProperty = new Button { Text = "Expose Child Property...", AutoSize = true };
+        readonly Button _exposeProperty = new Button { Text = "Expose Child Property..." };
         readonly Button _addBinding = new Button { Text = "Add..." };
-        readonly Button _addExpression = new Button { Text = "Add Expression Binding...", AutoSize = true };
+        readonly Button _addExpression = new Button { Text = "Add Expression Binding..." };
         readonly Button _editBinding = new Button { Text = "Edit..." };
         readonly Button _deleteBinding = new Button { Text = "Delete" };
         readonly Button _addSignal = new Button { Text = "Add..." };
         readonly Button _editSignal = new Button { Text = "Edit..." };
         readonly Button _deleteSignal = new Button { Text = "Delete" };
-        readonly Button _exposeSignal = new Button { Text = "Expose Child Signal...", AutoSize = true };
+        readonly Button _exposeSignal = new Button { Text = "Expose Child Signal..." };
         readonly Button _addConnection = new Button { Text = "Add..." };
         readonly Button _editConnection = new Button { Text = "Edit..." };
         readonly Button _deleteConnection = new Button { Text = "Delete" };
@@ -258,6 +258,8 @@ namespace RobotStudio.UI.SmartComponents
         static GroupBox CreateSection(string title, ListView list, params Button[] buttons)
         {
             FlowLayoutPanel panel = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true };
+            foreach (Button button in buttons)
+                button.AutoSize = true;
             panel.Controls.AddRange(buttons);
             GroupBox box = new GroupBox { Text = title, Dock = DockStyle.Fill };
             box.Controls.Add(list);
