@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.UI.SmartComponents;
 using Xunit;
@@ -20,7 +21,22 @@ namespace SmartComponents.Tests
             return true;
         });
 
-        public static void LoadAddIn() => _ = _loaded.Value;
+        /// <summary>Loads the add-in and shows the host's main window.</summary>
+        public static void LoadAddIn()
+        {
+            if (!_loaded.Value)
+                return;
+            if (!MainWindow.Visible)
+                MainWindow.Show();
+        }
+
+        public static Form MainWindow => (Form)UIEnvironment.MainWindow;
+
+        public static void Select(object obj)
+        {
+            Selection.SelectedObjects.Clear();
+            Selection.SelectedObjects.Add(obj);
+        }
 
         /// <summary>A new active station holding a smart component "Box" (Width, Height; di1, do1).</summary>
         public static Station NewStation(out SmartComponent box)
@@ -49,12 +65,12 @@ namespace SmartComponents.Tests
 
         public static T Find<T>(Control parent, string name) where T : Control => (T)parent.Controls.Find(name, true).Single();
 
-        static IEnumerable<Control> All(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
+        public static IEnumerable<Control> Descendants(Control parent) => parent.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
 
         /// <summary>Clicks the button with that text or name in the form or control.</summary>
         public static void Click(Control parent, string text)
         {
-            All(parent).OfType<Button>().First(b => b.Text == text || b.Name == text).PerformClick();
+            Descendants(parent).OfType<Button>().First(b => b.Text == text || b.Name == text).PerformClick();
         }
 
         /// <summary>
