@@ -350,9 +350,8 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
             get => (double)_number.Value;
             set
             {
-                double clamped = System.Math.Max((double)_number.Minimum, System.Math.Min((double)_number.Maximum, value));
                 _setting = true;
-                _number.Value = System.Math.Max(_number.Minimum, System.Math.Min(_number.Maximum, (decimal)clamped));
+                _number.Value = System.Math.Max(_number.Minimum, System.Math.Min(_number.Maximum, (decimal)value));
                 _setting = false;
             }
         }

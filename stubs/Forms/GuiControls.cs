@@ -1,4 +1,5 @@
-// Stand-in for the host program's API: its slider and completion text box (not the host's code).
+// Stand-in for the host program's API: its slider and its text box of completion names (not the
+// host's code).
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -74,92 +75,10 @@ namespace ABBInternal.GUISupport
         }
     }
 
-    /// <summary>
-    /// Lists the model's completions for the dotted name before the caret; Up and Down choose,
-    /// Enter, Tab or a click inserts, Escape closes the list.
-    /// </summary>
+    /// <summary>A text box with the names it can complete; the stand-in offers no list of them.</summary>
     public class IntelliTextBox : TextBox
     {
-        readonly ListBox _list = new ListBox { Visible = false, TabStop = false, IntegralHeight = false };
-        bool _accepting;
-
-        public IntelliTextBox() => _list.MouseClick += (s, e) => Accept();
-
         public IntelliText.IntelliTextModel IntelliText { get; } = new IntelliText.IntelliTextModel();
-
-        protected override void OnTextChanged(EventArgs e)
-        {
-            base.OnTextChanged(e);
-            if (!_accepting)
-                UpdateList();
-        }
-
-        protected override bool IsInputKey(Keys keyData) => (_list.Visible && IsListKey(keyData)) || base.IsInputKey(keyData);
-
-        protected override void OnKeyDown(KeyEventArgs e)
-        {
-            if (_list.Visible && IsListKey(e.KeyData))
-            {
-                if (e.KeyData == Keys.Up || e.KeyData == Keys.Down)
-                    _list.SelectedIndex = Math.Max(0, Math.Min(_list.Items.Count - 1, _list.SelectedIndex + (e.KeyData == Keys.Up ? -1 : 1)));
-                else if (e.KeyData == Keys.Escape)
-                    _list.Visible = false;
-                else
-                    Accept();
-                e.Handled = e.SuppressKeyPress = true;
-            }
-            base.OnKeyDown(e);
-        }
-
-        protected override void OnLostFocus(EventArgs e)
-        {
-            base.OnLostFocus(e);
-            if (IsHandleCreated)
-                BeginInvoke((Action)(() => _list.Visible &= _list.Focused));
-        }
-
-        static bool IsListKey(Keys key) => key == Keys.Up || key == Keys.Down || key == Keys.Enter || key == Keys.Tab || key == Keys.Escape;
-
-        /// <summary>Start of the name before the caret, or with dots of the dotted path.</summary>
-        int NameStart(bool dotted)
-        {
-            int start = SelectionStart;
-            while (start > 0 && (char.IsLetterOrDigit(Text[start - 1]) || Text[start - 1] == '_' || (dotted && Text[start - 1] == '.')))
-                start--;
-            return start;
-        }
-
-        void UpdateList()
-        {
-            Form form = FindForm();
-            string path = Text.Substring(NameStart(true), SelectionStart - NameStart(true));
-            List<IntelliText.TreeItem> matches = form == null || path.Length == 0 || char.IsDigit(path[0])
-                ? new List<IntelliText.TreeItem>() : IntelliText.FindMatches(path);
-            _list.Visible = matches.Count > 1 || (matches.Count == 1 && matches[0].Name != path.Substring(path.LastIndexOf('.') + 1));
-            if (!_list.Visible)
-                return;
-            _list.Items.Clear();
-            matches.ForEach(item => _list.Items.Add(item.Name));
-            _list.SelectedIndex = 0;
-            if (_list.Parent != form)
-                form.Controls.Add(_list);
-            Point at = form.PointToClient(PointToScreen(new Point(0, Height)));
-            _list.SetBounds(at.X, at.Y, Math.Max(Width / 2, DpiSupport.Adjust(120)), _list.ItemHeight * Math.Min(matches.Count, 8) + 4);
-            _list.BringToFront();
-        }
-
-        void Accept()
-        {
-            if (_list.SelectedItem is string name)
-            {
-                _accepting = true;
-                Select(NameStart(false), SelectionStart - NameStart(false));
-                SelectedText = name;
-                _accepting = false;
-            }
-            _list.Visible = false;
-            Focus();
-        }
     }
 }
 
@@ -176,7 +95,7 @@ namespace ABBInternal.GUISupport.IntelliText
 
         public string Name { get; }
         public object Tag { get; }
-        public List<TreeItem> Children { get; } = new List<TreeItem>();
+        internal List<TreeItem> Children { get; } = new List<TreeItem>();
 
         public TreeItem Add(string name, bool member, object tag)
         {
