@@ -43,8 +43,8 @@ namespace RobotStudio.UI.SmartComponents
                 _checkBoxHidden.Checked = !_signal.UIVisible;
                 _checkBoxReadonly.Checked = _signal.ReadOnly;
                 _checkBoxAutoreset.Checked = _signal.AutoReset;
-                numMinValue.Value = Convert.ToDecimal(_signal.MinValue);
                 numMaxValue.Value = Convert.ToDecimal(_signal.MaxValue);
+                numMinValue.Value = Convert.ToDecimal(_signal.MinValue);
             } else {
                 // Selecting index 0 raises SelectedIndexChanged, which validates the input, so
                 // types must hold at least one entry.

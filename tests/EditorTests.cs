@@ -94,6 +94,29 @@ namespace SmartComponents.Tests
         }
 
         [Fact]
+        public void EditingAnAnalogSignalKeepsItsMinimumAndMaximum()
+        {
+            NewStation(out SmartComponent box);
+            box.IOSignals.Add(new IOSignal("aiLevel", IOSignalType.AnalogInput) { MaxValue = 50, MinValue = 10, Value = 20.0 });
+            decimal shownMin = 0, shownMax = 0;
+            Edit(box, 2, editor =>
+            {
+                Control signals = Section(editor, Resources.IOSignals);
+                List(signals).Items[2].Selected = true;
+                Answer(() => Click(signals, "Edit..."), dialog =>
+                {
+                    shownMin = Find<NumericUpDown>(dialog, "numMinValue").Value;
+                    shownMax = Find<NumericUpDown>(dialog, "numMaxValue").Value;
+                    Click(dialog, "OK");
+                });
+            });
+            Assert.Equal(10m, shownMin);
+            Assert.Equal(50m, shownMax);
+            Assert.Equal(10.0, box.IOSignals["aiLevel"].MinValue);
+            Assert.Equal(50.0, box.IOSignals["aiLevel"].MaxValue);
+        }
+
+        [Fact]
         public void AddsAPropertyWithValueAttributeAndDescription()
         {
             NewStation(out SmartComponent box);
