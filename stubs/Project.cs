@@ -130,6 +130,21 @@ namespace ABB.Robotics.RobotStudio
         public event SelectionEventHandler ObjectAdded;
         public event SelectionEventHandler ObjectRemoved;
 
+        /// <summary>An object leaves the selection when it, or an object above it, leaves the project.</summary>
+        public SelectionCollection()
+        {
+            ProjectObject.ProjectObjectChanged += (s, e) =>
+            {
+                if (e.ChangeType != ProjectObjectChangeType.ParentChanged || e.ChangedObject.ContainingProject != null)
+                    return;
+                foreach (ProjectObject obj in _items.OfType<ProjectObject>().Where(o => o.GetAllParents(true).Contains(e.ChangedObject)).ToList())
+                {
+                    _items.Remove(obj);
+                    ObjectRemoved?.Invoke(this, new SelectionEventArgs());
+                }
+            };
+        }
+
         public object SingleSelectedObject => _items.Count == 1 ? _items[0] : null;
 
         public void Add(object obj)
