@@ -194,8 +194,9 @@ namespace RobotStudio.UI.SmartComponents
             if (HasConnections == null)
                 return true;
 
-            // An edited connection is put back where it was, so Connections keeps its order.
-            int index = -1;
+            // An edited connection is put back where it was, so Connections keeps its order; a new
+            // one goes at the end.
+            int index = HasConnections.Connections.Count;
             if (_connection != null)
             {
                 index = HasConnections.Connections.IndexOf(_connection);

@@ -28,13 +28,11 @@ namespace ABB.Robotics.RobotStudio.Stations
 
         public int Count => _items.Count;
 
-        public void Add(T item) => Insert(-1, item);
+        public void Add(T item) => Insert(_items.Count, item);
 
-        /// <summary>An index outside the list (such as -1) appends.</summary>
+        /// <summary>An index outside the list throws.</summary>
         public void Insert(int index, T item)
         {
-            if (index < 0 || index > _items.Count)
-                index = _items.Count;
             _items.Insert(index, item);
             OnChanged(item, _owner, () => Remove(item));
         }
