@@ -171,6 +171,9 @@ namespace RobotStudio.UI.SmartComponents
                 errorProvider1.SetError(_textBoxName, Resources.InvalidName);
                 canApply = false;
             }
+            // Apply reads the chosen signal of the chosen child.
+            if (SelectedSource == null || SelectedSource.IOSignals[_comboSourceSignal.Text] == null)
+                canApply = false;
 
             CanApply = canApply;
         }

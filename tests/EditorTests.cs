@@ -184,6 +184,16 @@ namespace SmartComponents.Tests
             Assert.Equal(IOSignalType.DigitalOutput, gripper.IOSignals["gripped"].SignalType);
             box.IOSignals["do1"].Value = 1;
             Assert.Equal(1, gripper.IOSignals["gripped"].Value);
+
+            // A component without children has no signal to expose: a valid name alone allows no OK.
+            bool canApply = true;
+            Edit(box, 2, editor => Answer(() => Click(editor, "Expose Child Signal..."), dialog =>
+            {
+                Find<TextBox>(dialog, "_textBoxName").Text = "exposed";
+                canApply = Descendants(dialog).OfType<Button>().Single(b => b.Text == "OK").Enabled;
+                Click(dialog, "Cancel");
+            }));
+            Assert.False(canApply);
         }
 
         [Fact]
