@@ -280,7 +280,7 @@ static class PropertyValueControl
 			{
 				ComboItem item = ((ComboBox)ctl).SelectedItem as ComboItem;
 				if (item != null)
-					return Convert.ChangeType(item.Value, type);
+					return Convert.ChangeType(item.Value, type, System.Globalization.CultureInfo.InvariantCulture);
 			}
 			else if (type == typeof(double))
 			{

@@ -68,6 +68,7 @@ namespace SmartComponents.Tests
                 (typeof(double), 0.5, new Dictionary<string, string> { { "Slider", "True" }, { "MinValue", "0" }, { "MaxValue", "1" } }),
                 (typeof(int), 7, new Dictionary<string, string>()),
                 (typeof(int), 2, new Dictionary<string, string> { { "AllowedValues", "1;2;3" } }),
+                (typeof(double), 1.5, new Dictionary<string, string> { { "AllowedValues", "0.5;1.5" } }),
                 (typeof(bool), true, new Dictionary<string, string>()),
                 (typeof(string), "text", new Dictionary<string, string>()),
                 (typeof(Vector3), new Vector3(1, 2, 3), new Dictionary<string, string>()),
@@ -75,12 +76,22 @@ namespace SmartComponents.Tests
                 (typeof(Color), Color.Red, new Dictionary<string, string>()),
                 (typeof(GraphicComponent), box, new Dictionary<string, string>()),
             };
-            foreach (var (type, value, attributes) in values)
+            // Where the decimal separator is a comma, too.
+            System.Globalization.CultureInfo culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
             {
-                int y = 0;
-                Control control = PropertyValueControl.CreateControl(panel, ref y, box.Parent, type, "P", false, attributes, null);
-                PropertyValueControl.UpdateControlValue(control, type, value);
-                Assert.Equal(value, PropertyValueControl.GetControlValue(control, type));
+                foreach (var (type, value, attributes) in values)
+                {
+                    int y = 0;
+                    Control control = PropertyValueControl.CreateControl(panel, ref y, box.Parent, type, "P", false, attributes, null);
+                    PropertyValueControl.UpdateControlValue(control, type, value);
+                    Assert.Equal(value, PropertyValueControl.GetControlValue(control, type));
+                }
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
             }
         }
 
