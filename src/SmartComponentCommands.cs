@@ -252,10 +252,11 @@ namespace RobotStudio.UI.SmartComponents
                         ToolControlManager.ShowTool(typeof(DynamicPropertyEditor), "ToolProperties");
                     }
                     // An editor already bound to the same object is reused and brought forward, so
-                    // each object has at most one editor window.
+                    // each object has at most one editor window. Other windows showing the object,
+                    // such as the station's view, are not editors.
                     Window[] windows = UIEnvironment.Windows.FindWindows(delegate(Window w)
                     {
-                        return w.Tag == sel;
+                        return w is SmartComponentEditorWindow && w.Tag == sel;
                     });
                     if (windows.Length != 0)
                     {

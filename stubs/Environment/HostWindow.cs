@@ -55,19 +55,19 @@ namespace ABB.Robotics.RobotStudio.Environment
         }
 
         /// <summary>
-        /// The active station gets its view: the host's 3D view, here a placeholder. It is a
-        /// document window of the host's own, not one of the windows add-ins add and find.
+        /// The active station gets its view: the host's 3D view, here a placeholder, a document
+        /// window among the others whose Tag is the station.
         /// </summary>
         void ShowStation()
         {
             if (_stationView != null)
-                OnWindowRemoved(_stationView);
+                UIEnvironment.Windows.Remove(_stationView);
             _stationView = null;
             if (Project.ActiveProject is Station station)
             {
                 Label view = new Label { Text = "(3D view of " + station.Name + ")", TextAlign = ContentAlignment.MiddleCenter, BackColor = Color.White };
                 _stationView = new DocumentWindow("StationView", view) { Tag = station, Caption = station.Name };
-                OnWindowAdded(_stationView);
+                UIEnvironment.Windows.Add(_stationView);
             }
         }
 
