@@ -359,13 +359,13 @@ namespace RobotStudio.UI.SmartComponents
 			else
 			{
 				PathControl pathCtrl = this.canvas.FindPathControl(e.GetPosition(canvas));
+				if (_hoverConnection != null)
+				{
+					_hoverConnection.Highlighted = false;
+				}
+				_hoverConnection = pathCtrl;
 				if (pathCtrl != null)
 				{
-					if (_hoverConnection != null)
-					{
-						_hoverConnection.Highlighted = false;
-					}
-					_hoverConnection = pathCtrl;
 					_hoverConnection.Highlighted = true;
 				}
 			}

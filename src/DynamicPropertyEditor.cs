@@ -580,7 +580,7 @@ namespace RobotStudio.UI.SmartComponents
         if (sender is NumericButton)
         {
           ioSignal.Value = (object) ((NumericButton) sender).Value;
-          this.EnableApplyButton(true);
+          this.UpdateApplyButton();
         }
       }
       catch (Exception ex)

@@ -34,8 +34,12 @@ class ExposePropertyControl : ItemControlBase
 		    _comboSourceObj.SelectedIndex = 0;
 
 		// A proposed ID that already fails validation is cleared rather than shown with an error.
+		// Clearing raises TextChanged, which is no edit of the user's.
 		if (!String.IsNullOrEmpty(this.errorProvider1.GetError(_textBoxID)))
+		{
 			_textBoxID.Text = String.Empty;
+			_userEditedId = false;
+		}
 
 	}
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
@@ -118,6 +119,9 @@ namespace RobotStudio.UI.SmartComponents
 
 			Type t = (Type)_comboBoxType.SelectedItem;
 
+			// The old editor and its label are disposed, so their window handles go with them.
+			foreach(Control old in _panelValue.Controls.Cast<Control>().ToArray())
+				old.Dispose();
 			_panelValue.Controls.Clear();
 
 			// Dictionary.Add throws on a repeated key. The list view holds each key once because
@@ -199,10 +203,14 @@ namespace RobotStudio.UI.SmartComponents
 			// Value
 			try
 			{
-				// If the value cannot be read, Value is not assigned and keeps what it had.
 				property.Value = PropertyValueControl.GetControlValue(_valueControl, property.ValueType);
 			}
-			catch(Exception) {}
+			catch(Exception ex)
+			{
+				// A value that cannot be stored is shown at its editor, and the dialog stays open.
+				errorProvider1.SetError(_valueControl, ex.Message);
+				return false;
+			}
 			
 			// A new property is added to the collection only after all of its fields are set.
 			if(_property==null)

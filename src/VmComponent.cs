@@ -199,6 +199,9 @@ namespace RobotStudio.UI.SmartComponents {
             OnPropertyChanged(nameof(HasSignals));
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public ImageSource Image {
             get {
                 // The bitmap is built once and cached. For objects that are neither smart
@@ -218,7 +221,10 @@ namespace RobotStudio.UI.SmartComponents {
                     }
 
                     if (image != null) {
-                        _image = Imaging.CreateBitmapSourceFromHBitmap(image.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                        // The bitmap source copies the pixels, so the GDI bitmap is deleted at once.
+                        IntPtr hBitmap = image.GetHbitmap();
+                        _image = Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, BitmapSizeOptions.FromEmptyOptions());
+                        DeleteObject(hBitmap);
                     }
                 }
 
