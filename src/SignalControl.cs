@@ -191,6 +191,7 @@ namespace RobotStudio.UI.SmartComponents
             ValidateInput();
         }
 
+        // The count, the start index and the step each change the names of a series.
         private void numericNumSignals_ValueChanged(object sender, EventArgs e)
         {
             panelIndex.Enabled = numericNumSignals.Value > 1;
@@ -297,6 +298,7 @@ namespace RobotStudio.UI.SmartComponents
             0,
             0,
             0});
+            this.numericStep.ValueChanged += new System.EventHandler(this.numericNumSignals_ValueChanged);
             // 
             // label6
             // 
@@ -312,6 +314,7 @@ namespace RobotStudio.UI.SmartComponents
             0,
             0});
             this.numericStartIndex.Name = "numericStartIndex";
+            this.numericStartIndex.ValueChanged += new System.EventHandler(this.numericNumSignals_ValueChanged);
             // 
             // label5
             // 

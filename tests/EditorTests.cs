@@ -80,14 +80,22 @@ namespace SmartComponents.Tests
             Edit(box, 2, editor =>
             {
                 Control signals = Section(editor, Resources.IOSignals);
+                bool clashAllowed = true;
                 Answer(() => Click(signals, "Add..."), dialog =>
                 {
+                    // A start index that moves the series onto di1 blocks OK.
+                    Find<TextBox>(dialog, "textBaseName").Text = "di";
+                    Find<NumericUpDown>(dialog, "numericStartIndex").Value = 5;
+                    Find<NumericUpDown>(dialog, "numericNumSignals").Value = 2;
+                    Find<NumericUpDown>(dialog, "numericStartIndex").Value = 0;
+                    clashAllowed = Descendants(dialog).OfType<Button>().Single(b => b.Text == "OK").Enabled;
                     Find<TextBox>(dialog, "textBaseName").Text = "sensor";
                     Find<NumericUpDown>(dialog, "numericNumSignals").Value = 3;
                     Find<NumericUpDown>(dialog, "numericStartIndex").Value = 3;
                     Find<NumericUpDown>(dialog, "numericStep").Value = 2;
                     Click(dialog, "OK");
                 });
+                Assert.False(clashAllowed);
                 Assert.Equal(new[] { "di1", "do1", "sensor3", "sensor5", "sensor7" }, box.IOSignals.Select(s => s.Name));
                 Assert.Equal(5, List(signals).Items.Count);
             });
