@@ -399,11 +399,12 @@ namespace RobotStudio.UI.SmartComponents
       foreach (DynamicProperty property in (IEnumerable<DynamicProperty>) this.HasProperties.Properties)
       {
         // Properties of reference type are refreshed on any property or update change, since their
-        // contents can change without a value-changed event for the property itself.
+        // contents can change without a value-changed event for the property itself. A control
+        // with an edit not yet applied keeps it.
         if (!property.ValueType.IsValueType)
         {
           Control ctl = this._panelProperties.Controls[property.Name];
-          if (ctl != null && ctl != this.currentUpdate)
+          if (ctl != null && ctl != this.currentUpdate && !(ctl.Tag is bool edited && edited))
             this.UpdateControlValue(ctl, property);
         }
       }

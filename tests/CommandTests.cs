@@ -45,12 +45,16 @@ namespace SmartComponents.Tests
         public void PropertyToolAppliesAnEditedValue()
         {
             NewStation(out SmartComponent box);
+            box.Properties.Add(new DynamicProperty("Note", "System.String"));
             Select(box);
             Run("ToolProperties");
             DynamicPropertyEditor tool = Descendants(MainWindow).OfType<DynamicPropertyEditor>().Single();
             Descendants(tool).Single(c => c.Name == "Width").Controls.OfType<TextBox>().Single().Text = "4";
+            // Applying Width changes the box, which must not undo the edit of Note.
+            Descendants(tool).Single(c => c.Name == "Note").Text = "belt";
             Click(MainWindow, "Apply");
             Assert.Equal(4.0, box.Properties["Width"].Value);
+            Assert.Equal("belt", box.Properties["Note"].Value);
         }
 
         [Fact]
