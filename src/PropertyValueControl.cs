@@ -62,9 +62,9 @@ static class PropertyValueControl
 				ABBInternal.GUISupport.SliderEx num = new ABBInternal.GUISupport.SliderEx();
 				num.Quantity = Quantity.GetBuiltinQuantity(bq);
 				// Limits are parsed with the invariant culture, so "0.5" reads the same in every
-				// locale.
-				num.InnerMinLimit = num.OuterMinLimit = Convert.ToDouble(attr, System.Globalization.CultureInfo.InvariantCulture);
-				num.InnerMaxLimit = num.OuterMaxLimit = Convert.ToDouble(maxvalue, System.Globalization.CultureInfo.InvariantCulture);
+				// locale. A comma counts as the decimal point, as the property dialog takes "0,5".
+				num.InnerMinLimit = num.OuterMinLimit = Convert.ToDouble(attr.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+				num.InnerMaxLimit = num.OuterMaxLimit = Convert.ToDouble(maxvalue.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 				if (valueChanged != null)
 					num.ValueChanged += valueChanged;
 				num.AllowEdit = !readOnly;

@@ -88,6 +88,11 @@ namespace SmartComponents.Tests
                     PropertyValueControl.UpdateControlValue(control, type, value);
                     Assert.Equal(value, PropertyValueControl.GetControlValue(control, type));
                 }
+                // Slider limits written with a comma, as the property dialog takes them.
+                int top = 0;
+                SliderEx slider = (SliderEx)PropertyValueControl.CreateControl(panel, ref top, box.Parent, typeof(double), "P", false,
+                    new Dictionary<string, string> { { "Slider", "True" }, { "MinValue", "0,5" }, { "MaxValue", "2,5" } }, null);
+                Assert.Equal(new[] { 0.5, 2.5 }, new[] { slider.InnerMinLimit, slider.InnerMaxLimit });
             }
             finally
             {
