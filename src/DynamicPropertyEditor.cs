@@ -37,9 +37,9 @@ namespace RobotStudio.UI.SmartComponents
     public DynamicPropertyEditor()
     {
       this.InitializeComponent();
-      this.imageList1.Images.Add((Image) Images.SignalLow);
-      this.imageList1.Images.Add((Image) Images.SignalHigh);
-      this.VisualStyle_ThemeChanged((object) null, (EventArgs) null);
+      this.imageList1.Images.Add(Images.SignalLow);
+      this.imageList1.Images.Add(Images.SignalHigh);
+      this.VisualStyle_ThemeChanged(null, null);
     }
 
     private void VisualStyle_ThemeChanged(object sender, EventArgs e)
@@ -59,7 +59,7 @@ namespace RobotStudio.UI.SmartComponents
     {
       ProjectObject.ProjectObjectChanged -= new ProjectObjectChangedEventHandler(this.ProjectObject_ProjectObjectChanged);
       UIEnvironment.VisualStyle.ThemeChanged -= new EventHandler(this.VisualStyle_ThemeChanged);
-      this.SelectedObject = (ProjectObject) null;
+      this.SelectedObject = null;
       (UIEnvironment.Windows["ObjectBrowser"].Control as IObjectBrowser).TreeView.DelaySelection = false;
     }
 
@@ -173,7 +173,7 @@ namespace RobotStudio.UI.SmartComponents
       if (this._labelProperties.Collapsed)
         return;
       int y = 0;
-      foreach (DynamicProperty property in (IEnumerable<DynamicProperty>) this.HasProperties.Properties)
+      foreach (DynamicProperty property in this.HasProperties.Properties)
         this.AddControl(property, ref y);
       this._panelProperties.Height = y;
     }
@@ -201,20 +201,20 @@ namespace RobotStudio.UI.SmartComponents
     {
       // Apply is enabled only when at least one control is flagged as edited and no control in the
       // panel has an error. A single error disables it regardless of how many valid edits exist.
-      bool flag = false;
+      bool canApply = false;
       // A copy is enumerated, because an ErrorProvider may add its icon windows to the panel
       // (Mono's does) when asked for a control's error.
       foreach (Control control in this._panelProperties.Controls.Cast<Control>().ToArray())
       {
         if (control.Tag is bool && (bool) control.Tag)
-          flag = true;
+          canApply = true;
         if (!string.IsNullOrEmpty(this.errorProvider1.GetError(control)))
         {
-          flag = false;
+          canApply = false;
           break;
         }
       }
-      return flag;
+      return canApply;
     }
 
     private void UpdateSignals(bool updateSubscription)
@@ -255,9 +255,9 @@ namespace RobotStudio.UI.SmartComponents
       // Stacking order is properties header, properties panel, signals header, signals panel, with
       // a 5 pixel gap beneath each header. It has to run after both Update methods, because they
       // set the heights it reads.
-      this._panelProperties.Top = this._labelProperties.Bottom + 5;
+      this._panelProperties.Top = this._labelProperties.Bottom + padding;
       this._labelSignals.Top = this._panelProperties.Bottom;
-      this._panelSignals.Top = this._labelSignals.Bottom + 5;
+      this._panelSignals.Top = this._labelSignals.Bottom + padding;
       // Total height runs from the properties header to the bottom of the signals panel, capped at
       // 600. This depends on UpdateLayout having stacked the controls first.
       int height = Math.Min(600, this._panelSignals.Bottom - this._labelProperties.Top);
@@ -273,7 +273,7 @@ namespace RobotStudio.UI.SmartComponents
       // The index recorded here points at that first added control, so the label receives the
       // tooltip too.
       int count = this._panelProperties.Controls.Count;
-      Control control = (Control) null;
+      Control control = null;
       try
       {
         // A property whose control cannot be built is logged and skipped, so the other properties
@@ -293,7 +293,7 @@ namespace RobotStudio.UI.SmartComponents
       control.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
       control.Location = new Point(0, y);
       this._panelProperties.Controls.Add(control);
-      y = control.Bottom + 5;
+      y = control.Bottom + padding;
       if (this._panelProperties.Controls[count] is Label)
         this.toolTip1.SetToolTip(this._panelProperties.Controls[count], prop.Description);
       if (control.Controls.Count > 0 && control.Controls[0] is Label)
@@ -306,24 +306,24 @@ namespace RobotStudio.UI.SmartComponents
     {
       if (!signal.UIVisible)
         return;
-      Control control1 = this.CreateControl(signal, ref y);
-      if (control1 == null)
+      Control control = this.CreateControl(signal, ref y);
+      if (control == null)
         return;
-      control1.Name = signal.Name;
-      control1.Width = this._panelSignals.Width - this.errorProvider1.Icon.Width;
-      control1.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-      control1.Location = new Point(0, y);
-      this._panelSignals.Controls.Add(control1);
-      y = control1.Bottom + 5;
-      this.toolTip1.SetToolTip(control1, signal.Description);
-      this.UpdateControlValue(control1, signal);
+      control.Name = signal.Name;
+      control.Width = this._panelSignals.Width - this.errorProvider1.Icon.Width;
+      control.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+      control.Location = new Point(0, y);
+      this._panelSignals.Controls.Add(control);
+      y = control.Bottom + padding;
+      this.toolTip1.SetToolTip(control, signal.Description);
+      this.UpdateControlValue(control, signal);
     }
 
     private void DynamicPropertyEditor_Apply(object sender, EventArgs e)
     {
       // A copy is taken first, because applying a value can raise events that change the property
       // collection while it is being enumerated.
-      foreach (DynamicProperty property in ((IEnumerable<DynamicProperty>) this.HasProperties.Properties).ToArray<DynamicProperty>())
+      foreach (DynamicProperty property in this.HasProperties.Properties.ToArray())
       {
         if (!property.ReadOnly && property.UIVisible)
         {
@@ -350,7 +350,7 @@ namespace RobotStudio.UI.SmartComponents
 
     private void sc_PropertyChanged(object sender, DynamicPropertyChangedEventArgs e)
     {
-      bool flag = false;
+      bool rebuild = false;
       Control ctl = this._panelProperties.Controls[e.Property.Name];
       if (ctl != null)
       {
@@ -375,14 +375,14 @@ namespace RobotStudio.UI.SmartComponents
           this.AddControl(e.Property, ref y);
         }
         else
-          flag = true;
+          rebuild = true;
       }
       else if (e.Property.UIVisible)
-        flag = true;
+        rebuild = true;
       // A rebuild of the whole section is needed whenever a property's visibility changes, since
       // controls below it must shift up or down. A visible property that has a control only needs
       // its own control replaced.
-      if (!flag)
+      if (!rebuild)
         return;
       this.UpdateProperties(false);
       this.UpdateLayout();
@@ -393,10 +393,10 @@ namespace RobotStudio.UI.SmartComponents
       // When the selected object has been removed from its project, the selection is dropped,
       // which also detaches every handler.
       if (this.SelectedObject != null && this.SelectedObject.ContainingProject == null)
-        this.SelectedObject = (ProjectObject) null;
+        this.SelectedObject = null;
       if (e.ChangeType != ProjectObjectChangeType.PropertyChanged && e.ChangeType != ProjectObjectChangeType.Update || this.HasProperties == null)
         return;
-      foreach (DynamicProperty property in (IEnumerable<DynamicProperty>) this.HasProperties.Properties)
+      foreach (DynamicProperty property in this.HasProperties.Properties)
       {
         // Properties of reference type are refreshed on any property or update change, since their
         // contents can change without a value-changed event for the property itself. A control
@@ -431,11 +431,11 @@ namespace RobotStudio.UI.SmartComponents
       {
         // Tag == true marks a control edited but not yet applied. ValidateToolControl and the
         // Apply handler only act on controls carrying this flag.
-        ctl.Tag = (object) true;
+        ctl.Tag = true;
         // The other visible controls are revalidated as well, since the outcome of ValidateValue
         // for one property may depend on the values of others. Properties without a control yield
         // null here, and ValidateInput ignores them.
-        foreach (Control otherCtl in ((IEnumerable<DynamicProperty>) this.HasProperties.Properties).Select<DynamicProperty, Control>((Func<DynamicProperty, Control>) (p => this._panelProperties.Controls[p.Name])).Where<Control>((Func<Control, bool>) (c => c != ctl)))
+        foreach (Control otherCtl in this.HasProperties.Properties.Select(p => this._panelProperties.Controls[p.Name]).Where(c => c != ctl))
           this.ValidateInput(otherCtl);
         this.UpdateApplyButton();
       }
@@ -448,23 +448,22 @@ namespace RobotStudio.UI.SmartComponents
       DynamicProperty prop = this.HasProperties.Properties[ctl.Name];
       ValueValidationInfo valueValidationInfo = prop.ValidateValue(this.GetControlValue(ctl, prop));
       if (valueValidationInfo.Success)
-        this.errorProvider1.SetError(ctl, (string) null);
+        this.errorProvider1.SetError(ctl, null);
       else
         this.errorProvider1.SetError(ctl, this.GetErrorString(prop, valueValidationInfo));
     }
 
     private void UpdateApplyButton()
     {
-      bool flag = this.ValidateToolControl();
-      this.EnableApplyButton(flag);
+      this.EnableApplyButton(this.ValidateToolControl());
     }
 
     private Control CreateControl(DynamicProperty prop, ref int y)
     {
-      Dictionary<string, string> dictionary = new Dictionary<string, string>();
+      Dictionary<string, string> attributes = new Dictionary<string, string>();
       foreach (KeyValuePair<string, string> attribute in prop.Attributes)
-        dictionary.Add(attribute.Key, attribute.Value);
-      return PropertyValueControl.CreateControl(this._panelProperties, ref y, this.selectedObject, prop.ValueType, prop.Name, prop.ReadOnly, dictionary, new EventHandler(this.PropertyControl_ValueChanged));
+        attributes.Add(attribute.Key, attribute.Value);
+      return PropertyValueControl.CreateControl(this._panelProperties, ref y, this.selectedObject, prop.ValueType, prop.Name, prop.ReadOnly, attributes, new EventHandler(this.PropertyControl_ValueChanged));
     }
 
     private void ApplyControlValue(Control ctl, DynamicProperty prop)
@@ -474,12 +473,12 @@ namespace RobotStudio.UI.SmartComponents
       // cleared before the result is inspected.
       this.currentUpdate = ctl;
       ValueValidationInfo valueValidationInfo = prop.TrySetValue(this.GetControlValue(ctl, prop));
-      this.currentUpdate = (Control) null;
+      this.currentUpdate = null;
       if (valueValidationInfo.Success)
       {
         if (ctl is NumericTextBox numericTextBox)
           numericTextBox.UserEdited = false;
-        ctl.Tag = (object) false;
+        ctl.Tag = false;
       }
       else
         ABB.Robotics.RobotStudio.Logger.AddMessage(new LogMessage(this.GetErrorString(prop, valueValidationInfo), LogMessageSeverity.Error));
@@ -499,8 +498,8 @@ namespace RobotStudio.UI.SmartComponents
       try
       {
         PropertyValueControl.UpdateControlValue(ctl, prop.ValueType, prop.Value);
-        ctl.Tag = (object) false;
-        this.errorProvider1.SetError(ctl, (string) null);
+        ctl.Tag = false;
+        this.errorProvider1.SetError(ctl, null);
       }
       catch (Exception ex)
       {
@@ -508,7 +507,7 @@ namespace RobotStudio.UI.SmartComponents
       }
       finally
       {
-        this.currentUpdate = (Control) null;
+        this.currentUpdate = null;
       }
     }
 
@@ -523,35 +522,35 @@ namespace RobotStudio.UI.SmartComponents
 
     private Control CreateControl(IOSignal signal, ref int y)
     {
-      Control control = (Control) null;
+      Control control = null;
       if (signal.SignalType == IOSignalType.DigitalInput || signal.SignalType == IOSignalType.DigitalOutput)
       {
         // A signal without AutoReset gets a button that stays in its toggled state, given by the
         // constructor argument.
         DigitalButton digitalButton = new DigitalButton(!signal.AutoReset);
         digitalButton.Click += new EventHandler(this.SignalControl_Clicked);
-        control = (Control) digitalButton;
+        control = digitalButton;
       }
       else if (signal.SignalType == IOSignalType.DigitalGroupInput || signal.SignalType == IOSignalType.DigitalGroupOutput)
       {
         NumericButton numericButton = new NumericButton(false);
         numericButton.Clicked += new EventHandler(this.SignalControl_Clicked);
         numericButton.ValueChanged += new EventHandler(this.SignalControl_ValueChanged);
-        control = (Control) numericButton;
+        control = numericButton;
       }
       else if (signal.SignalType == IOSignalType.AnalogInput || signal.SignalType == IOSignalType.AnalogOutput)
       {
         NumericButton numericButton = new NumericButton(true);
         // Limits are applied only when the range is non-empty. With MinValue equal to or greater
         // than MaxValue, the button keeps its own defaults.
-        if ((double) signal.MinValue < (double) signal.MaxValue)
+        if (signal.MinValue < signal.MaxValue)
         {
           numericButton.MinValue = Convert.ToDecimal(signal.MinValue);
           numericButton.MaxValue = Convert.ToDecimal(signal.MaxValue);
         }
         numericButton.Clicked += new EventHandler(this.SignalControl_Clicked);
         numericButton.ValueChanged += new EventHandler(this.SignalControl_ValueChanged);
-        control = (Control) numericButton;
+        control = numericButton;
       }
       // Any signal type other than digital, group or analog leaves control null, and this line
       // throws.
@@ -568,8 +567,8 @@ namespace RobotStudio.UI.SmartComponents
       if (ctl is DigitalButton)
         ((DigitalButton) ctl).Value = (int) signal.Value;
       else if (ctl is NumericButton)
-        ((NumericButton) ctl).Value = Convert.ToDouble(signal.Value, (IFormatProvider) UIEnvironment.ClientCulture);
-      this.currentUpdate = (Control) null;
+        ((NumericButton) ctl).Value = Convert.ToDouble(signal.Value, UIEnvironment.ClientCulture);
+      this.currentUpdate = null;
     }
 
     private void SignalControl_ValueChanged(object sender, EventArgs e)
@@ -580,7 +579,7 @@ namespace RobotStudio.UI.SmartComponents
       {
         if (sender is NumericButton)
         {
-          ioSignal.Value = (object) ((NumericButton) sender).Value;
+          ioSignal.Value = ((NumericButton) sender).Value;
           this.UpdateApplyButton();
         }
       }
@@ -604,9 +603,9 @@ namespace RobotStudio.UI.SmartComponents
       try
       {
         if (sender is DigitalButton)
-          ioSignal.Value = (object) (1 - (int) ((DigitalButton) sender).Value);
+          ioSignal.Value = 1 - (int) ((DigitalButton) sender).Value;
         else if (sender is NumericButton)
-          ioSignal.Value = (object) ((NumericButton) sender).Value;
+          ioSignal.Value = ((NumericButton) sender).Value;
       }
       catch (Exception ex)
       {
@@ -629,7 +628,7 @@ namespace RobotStudio.UI.SmartComponents
 
     private void sc_IOSignalChanged(object sender, IOSignalChangedEventArgs e)
     {
-      bool flag = false;
+      bool rebuild = false;
       Control ctl = this._panelSignals.Controls[e.Signal.Name];
       if (ctl != null)
       {
@@ -640,11 +639,11 @@ namespace RobotStudio.UI.SmartComponents
           this.AddControl(e.Signal, ref top);
         }
         else
-          flag = true;
+          rebuild = true;
       }
       else if (e.Signal.UIVisible)
-        flag = true;
-      if (!flag)
+        rebuild = true;
+      if (!rebuild)
         return;
       this.UpdateSignals(false);
       this.UpdateLayout();
@@ -677,7 +676,7 @@ namespace RobotStudio.UI.SmartComponents
 
     private void InitializeComponent()
     {
-      this.components = (IContainer) new Container();
+      this.components = new Container();
       ComponentResourceManager resources = new ComponentResourceManager(typeof (DynamicPropertyEditor));
       this.errorProvider1 = new ErrorProvider(this.components);
       this.toolTip1 = new ToolTip(this.components);
@@ -689,31 +688,31 @@ namespace RobotStudio.UI.SmartComponents
       this.updateTimer = new Timer(this.components);
       ((ISupportInitialize) this.errorProvider1).BeginInit();
       this.SuspendLayout();
-      this.errorProvider1.ContainerControl = (ContainerControl) this;
+      this.errorProvider1.ContainerControl = this;
       this.imageList1.ColorDepth = ColorDepth.Depth8Bit;
-      resources.ApplyResources((object) this.imageList1, "imageList1");
+      resources.ApplyResources(this.imageList1, "imageList1");
       this.imageList1.TransparentColor = Color.Transparent;
-      resources.ApplyResources((object) this._labelProperties, "_labelProperties");
+      resources.ApplyResources(this._labelProperties, "_labelProperties");
       this._labelProperties.BackColor = SystemColors.ControlLight;
       this._labelProperties.Collapsed = false;
       this._labelProperties.Name = "_labelProperties";
       this._labelProperties.Click += new EventHandler(this._labelProperties_Click);
-      resources.ApplyResources((object) this._labelSignals, "_labelSignals");
+      resources.ApplyResources(this._labelSignals, "_labelSignals");
       this._labelSignals.BackColor = SystemColors.ControlLight;
       this._labelSignals.Collapsed = false;
       this._labelSignals.Name = "_labelSignals";
       this._labelSignals.Click += new EventHandler(this._labelSignals_Click);
-      resources.ApplyResources((object) this._panelProperties, "_panelProperties");
+      resources.ApplyResources(this._panelProperties, "_panelProperties");
       this._panelProperties.Name = "_panelProperties";
-      resources.ApplyResources((object) this._panelSignals, "_panelSignals");
+      resources.ApplyResources(this._panelSignals, "_panelSignals");
       this._panelSignals.Name = "_panelSignals";
       this.updateTimer.Tick += new EventHandler(this.updateTimer_Tick);
-      resources.ApplyResources((object) this, "$this");
+      resources.ApplyResources(this, "$this");
       this.AutoScaleMode = AutoScaleMode.Font;
-      this.Controls.Add((Control) this._panelSignals);
-      this.Controls.Add((Control) this._panelProperties);
-      this.Controls.Add((Control) this._labelSignals);
-      this.Controls.Add((Control) this._labelProperties);
+      this.Controls.Add(this._panelSignals);
+      this.Controls.Add(this._panelProperties);
+      this.Controls.Add(this._labelSignals);
+      this.Controls.Add(this._labelProperties);
       this.Name = nameof (DynamicPropertyEditor);
       this.NeedsSelection = true;
       this.ShowApplyButton = true;
