@@ -26,7 +26,7 @@ namespace RobotStudio.UI.SmartComponents
     {
       this.InitializeComponent();
       // The resource text for label1 is a format string that receives the component name.
-      this.label1.Text = string.Format(this.label1.Text, (object) name);
+      this.label1.Text = string.Format(this.label1.Text, name);
       // Without a certificate, the dialog shows a warning icon and bold "not signed" text, hides
       // the signer, and replaces the checkbox text.
       if (cert != null)
@@ -38,7 +38,7 @@ namespace RobotStudio.UI.SmartComponents
         this.labelPublisher.Font = new Font(this.labelPublisher.Font, FontStyle.Bold);
         this.labelPublisher.Text = Resources.CodeBehindNotSigned;
         this._labelSigner.Visible = false;
-        this.pictureBox1.Image = (Image) Images.Warning;
+        this.pictureBox1.Image = Images.Warning;
         this._checkBoxAlways.Text = Resources.AlwaysTrust;
       }
     }
@@ -86,14 +86,14 @@ namespace RobotStudio.UI.SmartComponents
       resources.ApplyResources((object) this, "$this");
       this.AutoScaleMode = AutoScaleMode.Font;
       this.ControlBox = false;
-      this.Controls.Add((Control) this.pictureBox1);
-      this.Controls.Add((Control) this.labelPublisher);
-      this.Controls.Add((Control) this.label1);
-      this.Controls.Add((Control) this._checkBoxAlways);
-      this.Controls.Add((Control) this.button2);
-      this.Controls.Add((Control) this.button1);
-      this.Controls.Add((Control) this.label3);
-      this.Controls.Add((Control) this._labelSigner);
+      this.Controls.Add(this.pictureBox1);
+      this.Controls.Add(this.labelPublisher);
+      this.Controls.Add(this.label1);
+      this.Controls.Add(this._checkBoxAlways);
+      this.Controls.Add(this.button2);
+      this.Controls.Add(this.button1);
+      this.Controls.Add(this.label3);
+      this.Controls.Add(this._labelSigner);
       this.FormBorderStyle = FormBorderStyle.FixedDialog;
       this.Name = nameof (VerifyCertificateForm);
       ((ISupportInitialize) this.pictureBox1).EndInit();
