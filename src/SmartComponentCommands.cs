@@ -37,7 +37,7 @@ namespace RobotStudio.UI.SmartComponents
         static void SmartComponentManager_Error(object sender, RobotStudio.Services.Modeling.ErrorEventArgs e)
         {
             string message = null;
-            string text2 = string.Empty;
+            string reason = string.Empty;
             LogMessageSeverity severity = LogMessageSeverity.Error;
             switch (e.ErrorCode)
             {
@@ -56,49 +56,49 @@ namespace RobotStudio.UI.SmartComponents
                 case ErrorCode.IllegalSignalConnection:
                     // A localized text is looked up by the name of the validation result; only
                     // when none exists is the exception used to describe the failure.
-                    text2 = Resources.ResourceManager.GetString(e.ValidationInfo.Result.ToString());
-                    if (string.IsNullOrEmpty(text2) && e.Exception != null)
+                    reason = Resources.ResourceManager.GetString(e.ValidationInfo.Result.ToString());
+                    if (string.IsNullOrEmpty(reason) && e.Exception != null)
                     {
                         if (e.Exception is System.Runtime.InteropServices.COMException)
                         {
-                            int coMErrorCode = ((System.Runtime.InteropServices.COMException)(e.Exception)).ErrorCode;
+                            int comErrorCode = ((System.Runtime.InteropServices.COMException)(e.Exception)).ErrorCode;
                             // This HRESULT alone gets the access-rights hint; any other COM code
                             // is shown as eight uppercase hex digits, e.g. -2147467259 becomes
                             // "80004005".
-                            if (coMErrorCode == unchecked((int)0xC004841C))
+                            if (comErrorCode == unchecked((int)0xC004841C))
                             {
-                                text2 = Resources.CheckAccessRights;
+                                reason = Resources.CheckAccessRights;
                             }
                             else
                             {
-                                text2 = coMErrorCode.ToString("X8");
+                                reason = comErrorCode.ToString("X8");
                             }
                         }
                         else if (e.Exception is RobApiException)
                         {
                             // Only the first line of the message is kept, so a multi-line message
                             // does not break up the connection-failed text.
-                            text2 = e.Exception.Message.Split(new char[] { '\r', '\n' }).FirstOrDefault();
+                            reason = e.Exception.Message.Split(new char[] { '\r', '\n' }).FirstOrDefault();
                         }
                         else
                         {
-                            text2 = e.Exception.Message;
+                            reason = e.Exception.Message;
                         }
                     }
                     if (!string.IsNullOrEmpty(e.ValidationInfo.ErrorMessage))
                     {
-                        text2 = text2 + " - " + e.ValidationInfo.ErrorMessage;
+                        reason = reason + " - " + e.ValidationInfo.ErrorMessage;
                     }
 
-                    message = string.Format(Resources.ConnectionFailed, e.Strings[0], text2);
+                    message = string.Format(Resources.ConnectionFailed, e.Strings[0], reason);
                     break;
                 case ErrorCode.IllegalPropertyConnection:
-                    text2 = Resources.ResourceManager.GetString(e.ValidationInfo.Result.ToString());
+                    reason = Resources.ResourceManager.GetString(e.ValidationInfo.Result.ToString());
                     if (!string.IsNullOrEmpty(e.ValidationInfo.ErrorMessage))
                     {
-                        text2 = text2 + " - " + e.ValidationInfo.ErrorMessage;
+                        reason = reason + " - " + e.ValidationInfo.ErrorMessage;
                     }
-                    message = string.Format(Resources.BindingFailed, e.Strings[0], text2);
+                    message = string.Format(Resources.BindingFailed, e.Strings[0], reason);
                     break;
                 case ErrorCode.CodeBehindSkippedVerification:
                     message = string.Format(Resources.CodeBehindSkippedVerification, e.Strings[0]);
@@ -282,10 +282,10 @@ namespace RobotStudio.UI.SmartComponents
                 case "EmptySmartComponent":
                     // New components go into whatever object the active document window shows; if
                     // that object cannot hold graphic components, nothing is created.
-                    IHasGraphicComponents iPGCParent = ((Window)DocumentWindow.ActiveDocumentWindow).Tag as IHasGraphicComponents;
-                    if (iPGCParent != null)
+                    IHasGraphicComponents parent = DocumentWindow.ActiveDocumentWindow.Tag as IHasGraphicComponents;
+                    if (parent != null)
                     {
-                        CreateEmptySmartComponent(iPGCParent, false);
+                        CreateEmptySmartComponent(parent, false);
                     }
                     break;
                 case "SaveProjectState":
@@ -327,8 +327,8 @@ namespace RobotStudio.UI.SmartComponents
                     }
                     else
                     {
-                        PasswordControl control2 = new PasswordControl(Resources.LockMessage, true);
-                        if (DialogBox.Show(control2) == DialogResult.Cancel)
+                        PasswordControl control = new PasswordControl(Resources.LockMessage, true);
+                        if (DialogBox.Show(control) == DialogResult.Cancel)
                         {
                             return;
                         }
@@ -336,9 +336,9 @@ namespace RobotStudio.UI.SmartComponents
 
                         // An empty password locks the component with no hash stored, so unlocking
                         // it later asks for no password.
-                        if (!string.IsNullOrEmpty(control2.Password))
+                        if (!string.IsNullOrEmpty(control.Password))
                         {
-                            selSC.Attributes.Add("PasswordHash", ABBInternal.GUISupport.Services.ComputeHash(control2.Password, false));
+                            selSC.Attributes.Add("PasswordHash", ABBInternal.GUISupport.Services.ComputeHash(control.Password, false));
                         }
 
                         // Editor windows showing the component itself or any component beneath it
@@ -369,13 +369,13 @@ namespace RobotStudio.UI.SmartComponents
 
         static void grpCmd_ExecuteCommand(object sender, CommandGroupExecuteCommandEventArgs e)
         {
-            Project Project = Project.ActiveProject;
+            Project project = Project.ActiveProject;
             switch (e.Id)
             {
                 case "ProjectStateList":
                     // The tag carries the state name set when the list was built, and the restore
                     // task is handed back so the caller can wait for it to finish.
-                    e.CompletionTask = Project.SavedStates[(string)e.Tag].RestoreAsync();
+                    e.CompletionTask = project.SavedStates[(string)e.Tag].RestoreAsync();
                     break;
                 default:
                     break;
@@ -384,11 +384,11 @@ namespace RobotStudio.UI.SmartComponents
 
         static void grpCmd_DisplayCommandGroup(object sender, DisplayCommandGroupEventArgs e)
         {
-            Project Project = Project.ActiveProject;
+            Project project = Project.ActiveProject;
             switch (e.Id)
             {
                 case "ProjectStateList":
-                    foreach (var state in Project.SavedStates)
+                    foreach (var state in project.SavedStates)
                     {
                         // The state name serves as both the caption and the tag, so restoring
                         // depends on the names being unique keys in SavedStates.
