@@ -846,7 +846,7 @@ namespace RobotStudio.UI.SmartComponents
 			ComponentControl[] sorted = _componentControls.Values.OrderBy(cc => CalcWeight(cc)).ToArray();
 
 			int cur = 0;
-			double columnWidth = 0;
+			double columnHeight = 0;
 
 			for (int i = 0; i < 3; i++)
 			{
@@ -867,21 +867,21 @@ namespace RobotStudio.UI.SmartComponents
 					Canvas.SetTop(ctrl, y);
 
 					y += ctrl.ActualHeight;
-					if (y > columnWidth)
+					if (y > columnHeight)
 					{
-						columnWidth = y;
+						columnHeight = y;
 					}
 
-					y = y = y + margin;
+					y += margin;
 					cur++;
 				}
 			}
 
 			// If the tallest column does not fit the viewport, the zoom is reduced. For example, a
 			// viewport 500 high with a column 1000 high sets the slider to 50.
-			if (columnWidth > height)
+			if (columnHeight > height)
 			{
-				slider.Value = 100 * height / columnWidth;
+				slider.Value = 100 * height / columnHeight;
 			}
 			UpdateCanvasSize();
 		}
@@ -891,33 +891,33 @@ namespace RobotStudio.UI.SmartComponents
 			int incoming = _connectionControls.Values.Count(c => c.TargetControl == cc && c.SourceControl != this) + _bindingControls.Values.Count(b => b.TargetControl == cc && b.SourceControl != this);
 			int sameLeft = _connectionControls.Values.Count(c => c.TargetControl == cc && c.SourceControl == this) + _bindingControls.Values.Count(b => b.TargetControl == cc && b.SourceControl == this);
 
-			int outcoming = _connectionControls.Values.Count(c => c.SourceControl == cc && c.TargetControl != this) + _bindingControls.Values.Count(b => b.SourceControl == cc && b.TargetControl != this);
+			int outgoing = _connectionControls.Values.Count(c => c.SourceControl == cc && c.TargetControl != this) + _bindingControls.Values.Count(b => b.SourceControl == cc && b.TargetControl != this);
 			int sameRight = _connectionControls.Values.Count(c => c.SourceControl == cc && c.TargetControl == this) + _bindingControls.Values.Count(b => b.SourceControl == cc && b.TargetControl == this);
 
-			// add1 counts links flowing into the box: links from other children plus links back
-			// out to the edited component. add2 is the opposite direction. The weight is near 0
+			// linksIn counts links flowing into the box: links from other children plus links back
+			// out to the edited component. linksOut is the opposite direction. The weight is near 0
 			// when links mostly leave the box and near 1 when they mostly arrive. For example, 1
 			// in and 3 out gives 1/3.
-			int add1 = incoming + sameRight;
-			int add2 = outcoming + sameLeft;
+			int linksIn = incoming + sameRight;
+			int linksOut = outgoing + sameLeft;
 			double weight = 0.5;
-			if (add1 < add2)
+			if (linksIn < linksOut)
 			{
-				weight = ((double)add1) / add2;
+				weight = ((double)linksIn) / linksOut;
 			}
-			else if (add1 > add2)
+			else if (linksIn > linksOut)
 			{
-				weight = 1d - ((double)add2) / add1;
+				weight = 1d - ((double)linksOut) / linksIn;
 			}
-			else if (add1 == 0 && add2 == 0)
+			else if (linksIn == 0 && linksOut == 0)
 			{
 				weight = 0.5;
 			}
-			else if (add1 == 0)
+			else if (linksIn == 0)
 			{
 				weight = 0;
 			}
-			else if (add2 == 0)
+			else if (linksOut == 0)
 			{
 				weight = 1;
 			}
@@ -1047,13 +1047,13 @@ namespace RobotStudio.UI.SmartComponents
 
 		private void AddInput_Click(object sender, RoutedEventArgs e)
 		{
-			SignalControl dlg = new SignalControl(((VmComponent)DataContext).Component, null, new ABB.Robotics.RobotStudio.Stations.IOSignalType[] { ABB.Robotics.RobotStudio.Stations.IOSignalType.DigitalInput, ABB.Robotics.RobotStudio.Stations.IOSignalType.DigitalGroupInput, ABB.Robotics.RobotStudio.Stations.IOSignalType.AnalogInput });
+			SignalControl dlg = new SignalControl(((VmComponent)DataContext).Component, null, new IOSignalType[] { IOSignalType.DigitalInput, IOSignalType.DigitalGroupInput, IOSignalType.AnalogInput });
 			DialogBox.Show(dlg, global::RobotStudio.UI.SmartComponents.Resources.AddSignals);
 		}
 
 		private void AddOutput_Click(object sender, RoutedEventArgs e)
 		{
-			SignalControl dlg = new SignalControl(((VmComponent)DataContext).Component, null, new ABB.Robotics.RobotStudio.Stations.IOSignalType[] { ABB.Robotics.RobotStudio.Stations.IOSignalType.DigitalOutput, ABB.Robotics.RobotStudio.Stations.IOSignalType.DigitalGroupOutput, ABB.Robotics.RobotStudio.Stations.IOSignalType.AnalogOutput });
+			SignalControl dlg = new SignalControl(((VmComponent)DataContext).Component, null, new IOSignalType[] { IOSignalType.DigitalOutput, IOSignalType.DigitalGroupOutput, IOSignalType.AnalogOutput });
 			DialogBox.Show(dlg, global::RobotStudio.UI.SmartComponents.Resources.AddSignals);
 		}
 
@@ -1077,7 +1077,7 @@ namespace RobotStudio.UI.SmartComponents
 			{
 				if (srcObj is RsIrc5Controller)
 				{
-					var ci = VcManager.GetConfigData((ABB.Robotics.RobotStudio.Stations.RsIrc5Controller)srcObj);
+					var ci = VcManager.GetConfigData((RsIrc5Controller)srcObj);
 					if (ci != null)
 					{
 						var ioc = ci.IOConfiguration;
