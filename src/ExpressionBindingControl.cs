@@ -225,11 +225,11 @@ namespace RobotStudio.UI.SmartComponents
         }
 
         /// <summary>
-        /// With anal false, names only need to be a prefix of a known member, so partly typed names
-        /// are not flagged. With anal true, the expression is parsed, names must match exactly, and
-        /// binding the target to itself is rejected.
+        /// With fullCheck false, names only need to be a prefix of a known member, so partly typed
+        /// names are not flagged. With fullCheck true, the expression is parsed, names must match
+        /// exactly, and binding the target to itself is rejected.
         /// </summary>
-        private void ValidateInput(bool anal)
+        private void ValidateInput(bool fullCheck)
         {
             errorProvider1.Clear();
 
@@ -242,7 +242,7 @@ namespace RobotStudio.UI.SmartComponents
                 canApply = false;
 
             // Check if a valid expression only on tab-out
-            if (canApply && anal)
+            if (canApply && fullCheck)
             {
                 string expressionTemp = _intelliTextBox.Text;
 
@@ -268,13 +268,13 @@ namespace RobotStudio.UI.SmartComponents
                     ABBInternal.GUISupport.IntelliText.TreeItem item = _intelliTextBox.IntelliText.FindExact(prop);
                     // Each SetError on the same control replaces the earlier message, so only the
                     // last problem found is shown.
-                    if ((anal && item == null) || (!anal && _intelliTextBox.IntelliText.FindMatches(prop).Count == 0))
+                    if ((fullCheck && item == null) || (!fullCheck && _intelliTextBox.IntelliText.FindMatches(prop).Count == 0))
                     {
                         canApply = false;
                         errorProvider1.SetError(_intelliTextBox, string.Format(Resources.PropertyNotFound, prop));
                     }
                     // We don't allow binding a property to itself, that would cause a circular reference.
-                    if (anal && item != null && item.Tag == SelectedTarget && item.Name == _comboTargetProp.Text)
+                    if (fullCheck && item != null && item.Tag == SelectedTarget && item.Name == _comboTargetProp.Text)
                     {
                         canApply = false;
                         errorProvider1.SetError(_comboTargetProp, Resources.NotAllowed);
@@ -334,9 +334,9 @@ namespace RobotStudio.UI.SmartComponents
             }
 
             // Add the target binding.
-            PropertyBinding pb2 = new PropertyBinding(_expression, "Result", SelectedTarget, _comboTargetProp.Text);
-            HasBindings.Bindings.Add(pb2);
-            pb2.Update();
+            PropertyBinding resultBinding = new PropertyBinding(_expression, "Result", SelectedTarget, _comboTargetProp.Text);
+            HasBindings.Bindings.Add(resultBinding);
+            resultBinding.Update();
 
             return true;
         }
