@@ -62,8 +62,8 @@ namespace RobotStudio.UI.SmartComponents
       SmartComponent sc = ((VmComponent)DataContext).Component as SmartComponent;
       if(sc == null)
         return;
-      var ccb = CodeBehindManager.GetCodeBehind(sc);
-      if(ccb == null)
+      var codeBehind = CodeBehindManager.GetCodeBehind(sc);
+      if(codeBehind == null)
         return;
       // go thru all signals
       foreach(IOSignal sig in sc.IOSignals)
@@ -73,10 +73,10 @@ namespace RobotStudio.UI.SmartComponents
           || sig.SignalType == IOSignalType.DigitalGroupInput
           )
         {
-          foreach(IOSignal sig2 in ccb.QueryInternalConnections(sc, sig))
+          foreach(IOSignal connectedSignal in codeBehind.QueryInternalConnections(sc, sig))
           {
             FrameworkElement source = FindSignalControl(sig.Name);
-            FrameworkElement target = FindSignalControl(sig2.Name);
+            FrameworkElement target = FindSignalControl(connectedSignal.Name);
 
             if(source != null && target != null)
             {
@@ -115,7 +115,7 @@ namespace RobotStudio.UI.SmartComponents
     /// On a double-click, an editable component reuses its open editor window or adds one, then
     /// switches to tab 3. Other components run the ToolProperties command.
     /// </summary>
-    private void Title_MLBD(object sender, MouseButtonEventArgs e)
+    private void Title_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
       if(e.ClickCount >= 2)
       {
@@ -145,8 +145,8 @@ namespace RobotStudio.UI.SmartComponents
     /// </summary>
     private void DropDown_Opened(object sender, EventArgs e)
     {
-      ComboBox dd = sender as ComboBox;
-      dd.Items.Clear();
+      ComboBox dropDown = sender as ComboBox;
+      dropDown.Items.Clear();
       VmComponent comp = DataContext as VmComponent;
       VcConfigurationData cfg = VcManager.GetConfigData(comp?.Component as RsIrc5Controller);
       if(cfg != null)
@@ -155,7 +155,7 @@ namespace RobotStudio.UI.SmartComponents
           if(false == comp.Inputs.Any(s => (s.Name == sig.Name))
             && false == comp.Outputs.Any(s => (s.Name == sig.Name))
             )
-            dd.Items.Add(sig);
+            dropDown.Items.Add(sig);
       }
     }
   }
