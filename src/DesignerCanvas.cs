@@ -29,13 +29,13 @@ namespace RobotStudio.UI.SmartComponents
                 foreach (UIElement elem in Children) {
                     Control ctrl = elem as Control;
                     if (ctrl != null) {
-                        double bottom = GetLeft(elem) + ctrl.ActualWidth;
-                        if (bottom > s.Width) {
-                            s.Width = bottom;
+                        double edge = GetLeft(elem) + ctrl.ActualWidth;
+                        if (edge > s.Width) {
+                            s.Width = edge;
                         }
-                        bottom = GetTop(elem) + ctrl.ActualHeight;
-                        if (bottom > s.Height) {
-                            s.Height = bottom;
+                        edge = GetTop(elem) + ctrl.ActualHeight;
+                        if (edge > s.Height) {
+                            s.Height = edge;
                         }
                     }
                 }
@@ -133,8 +133,6 @@ namespace RobotStudio.UI.SmartComponents
         protected override void OnPreviewMouseUp(MouseButtonEventArgs e) {
             base.OnPreviewMouseUp(e);
 
-            Point p = e.GetPosition(this);
-
             if (dragElem != null) {
                 dragElem = null;
                 ReleaseMouseCapture();
@@ -172,14 +170,14 @@ namespace RobotStudio.UI.SmartComponents
         /// Returns the first hit element's DataContext that is a PathControl, or null.
         /// </summary>
         public PathControl FindPathControl(Point p) {
-            PathControl cc = null;
+            PathControl path = null;
             HitTestResultCallback callback = (HitTestResult result) => {
                 FrameworkElement fe = result.VisualHit as FrameworkElement;
                 if (fe != null) {
-                    cc = fe.DataContext as PathControl;
+                    path = fe.DataContext as PathControl;
                 }
 
-                if (cc != null) {
+                if (path != null) {
                     return HitTestResultBehavior.Stop;
                 }
 
@@ -187,7 +185,7 @@ namespace RobotStudio.UI.SmartComponents
             };
             VisualTreeHelper.HitTest(this, null, callback, new PointHitTestParameters(p));
 
-            return cc;
+            return path;
         }
     }
 }

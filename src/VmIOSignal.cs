@@ -51,8 +51,7 @@ namespace RobotStudio.UI.SmartComponents
 
         public string DisplayName {
             get {
-                string val = _name; 
-                return val;
+                return _name;
             }
         }
 
