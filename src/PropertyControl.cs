@@ -187,7 +187,7 @@ namespace RobotStudio.UI.SmartComponents
 		{
 			// Attributes are cleared and then rebuilt from the list, so rows removed in the list
 			// also disappear from the property.
-			DynamicProperty property = _property;;
+			DynamicProperty property = _property;
 			if(property==null)
 				property = new DynamicProperty(_textBoxID.Text.Trim(), _comboBoxType.SelectedItem.ToString());
 			else

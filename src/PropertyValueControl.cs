@@ -28,8 +28,8 @@ static class PropertyValueControl
 		Control result = null;
 		bool hasCaption = false;
 
-		string attr;
-		attrs.TryGetValue(KnownAttributeKey.MinValue, out attr);
+		string minvalue;
+		attrs.TryGetValue(KnownAttributeKey.MinValue, out minvalue);
 		string maxvalue;
 		attrs.TryGetValue(KnownAttributeKey.MaxValue, out maxvalue);
 		string slider;
@@ -57,13 +57,13 @@ static class PropertyValueControl
 		{
 			// A slider needs the exact text "True" and both limits. Otherwise a plain numeric box
 			// is used.
-			if (attrs.TryGetValue(KnownAttributeKey.Slider, out slider) && (slider == Boolean.TrueString) && !String.IsNullOrEmpty(attr) && !String.IsNullOrEmpty(maxvalue))
+			if (attrs.TryGetValue(KnownAttributeKey.Slider, out slider) && (slider == Boolean.TrueString) && !String.IsNullOrEmpty(minvalue) && !String.IsNullOrEmpty(maxvalue))
 			{
 				ABBInternal.GUISupport.SliderEx num = new ABBInternal.GUISupport.SliderEx();
 				num.Quantity = Quantity.GetBuiltinQuantity(bq);
 				// Limits are parsed with the invariant culture, so "0.5" reads the same in every
 				// locale. A comma counts as the decimal point, as the property dialog takes "0,5".
-				num.InnerMinLimit = num.OuterMinLimit = Convert.ToDouble(attr.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
+				num.InnerMinLimit = num.OuterMinLimit = Convert.ToDouble(minvalue.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 				num.InnerMaxLimit = num.OuterMaxLimit = Convert.ToDouble(maxvalue.Replace(',', '.'), System.Globalization.CultureInfo.InvariantCulture);
 				if (valueChanged != null)
 					num.ValueChanged += valueChanged;
