@@ -162,9 +162,9 @@ namespace RobotStudio.UI.SmartComponents
                     break;
                 case IOSignalType.DigitalGroupInput:
                 case IOSignalType.DigitalGroupOutput:
-                    int intValue2;
-                    if (int.TryParse(textBoxValue.Text, out intValue2))
-                        return intValue2;
+                    int groupValue;
+                    if (int.TryParse(textBoxValue.Text, out groupValue))
+                        return groupValue;
                     break;
                 case IOSignalType.AnalogInput:
                 case IOSignalType.AnalogOutput:
