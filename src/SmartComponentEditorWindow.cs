@@ -57,7 +57,7 @@ namespace RobotStudio.UI.SmartComponents
             // null component leaves the caption unchanged.
             if (Component is Station)
             {
-                Caption = ((CommandBarButton)CommandBarButton.FromID("StationEditor")).Caption;
+                Caption = CommandBarButton.FromID("StationEditor").Caption;
             }
             else if (Component != null)
             {

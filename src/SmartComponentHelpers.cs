@@ -123,7 +123,7 @@ namespace RobotStudio.UI.SmartComponents {
             if (source.IsInterface && target.IsInterface) return true;
             // Binding a double to an int truncates or rounds the value, so this case carries its
             // own warning.
-            if (source == typeof(double) && target == typeof(System.Int32))
+            if (source == typeof(double) && target == typeof(int))
             {
                 warning = Resources.BindingRoundWarning;
                 return true;
@@ -399,7 +399,7 @@ namespace RobotStudio.UI.SmartComponents {
                     if (IsExpressionBinding(e))
                     {
                         RemoveExpressionBindings((IHasPropertyBindings)b.Parent, e);
-                        ((IHasGraphicComponents)((ProjectObject)e).Parent).GraphicComponents.Remove(e, true);
+                        ((IHasGraphicComponents)e.Parent).GraphicComponents.Remove(e, true);
                     }
                     else
                         ((IHasPropertyBindings)b.Parent).Bindings.Remove(b);
