@@ -810,25 +810,25 @@ namespace RobotStudio.UI.SmartComponents
 
 				double weight = CalcWeight(ctrl);
 
-				int ind;
+				int column;
 				// A box whose only links go out (weight 0) goes to the left column. One whose only
 				// links come in (weight 1) goes to the right. Any other box takes whichever column
 				// has the highest free spot.
 				if (weight == 0)
 				{
-					ind = 0;
+					column = 0;
 				}
 				else if (weight == 1)
 				{
-					ind = 2;
+					column = 2;
 				}
 				else
 				{
-					ind = new int[] { 0, 1, 2 }.OrderBy(i => y[i]).First();
+					column = new int[] { 0, 1, 2 }.OrderBy(i => y[i]).First();
 				}
 
-				Canvas.SetLeft(ctrl, x[ind]);
-				Canvas.SetTop(ctrl, y[ind]);
+				Canvas.SetLeft(ctrl, x[column]);
+				Canvas.SetTop(ctrl, y[column]);
 			}
 			return ctrl;
 		}
@@ -955,19 +955,19 @@ namespace RobotStudio.UI.SmartComponents
 					if (viewModel != null)
 					{
 						var obj = viewModel.Component;
-						double tmp = Canvas.GetLeft(ctrl);
-						if (!Double.IsNaN(tmp))
+						double position = Canvas.GetLeft(ctrl);
+						if (!Double.IsNaN(position))
 						{
 							// Positions are saved as attributes. AddControl reads them back as
 							// double and uses them only when both X and Y are present. A NaN
 							// position, meaning the box was never placed, is not saved.
-							obj.Attributes.Add("DesignerX", tmp);
+							obj.Attributes.Add("DesignerX", position);
 						}
 
-						tmp = Canvas.GetTop(ctrl);
-						if (!Double.IsNaN(tmp))
+						position = Canvas.GetTop(ctrl);
+						if (!Double.IsNaN(position))
 						{
-							obj.Attributes.Add("DesignerY", tmp);
+							obj.Attributes.Add("DesignerY", position);
 						}
 					}
 				}
