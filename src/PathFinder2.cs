@@ -39,9 +39,9 @@ namespace RobotStudio.UI.SmartComponents
             path.Add(from.GetOffsetPoint(1));
             // The source direction points away from its connector. The target direction is the way
             // a line arrives, hence isOut false.
-            List<Point> temp = FindPath(from.GetOffsetPoint(_margin), GetDirection(from.Orientation, true), to.GetOffsetPoint(_margin), GetDirection(to.Orientation, false), rects, 0, offset);
-            if (temp != null) {
-                path.AddRange(temp);
+            List<Point> route = FindPath(from.GetOffsetPoint(_margin), GetDirection(from.Orientation, true), to.GetOffsetPoint(_margin), GetDirection(to.Orientation, false), rects, 0, offset);
+            if (route != null) {
+                path.AddRange(route);
             }
             path.Add(to.GetOffsetPoint(2));
 
@@ -69,25 +69,25 @@ namespace RobotStudio.UI.SmartComponents
                 // Only the last segment may end inside an obstacle, since its end is the target
                 // beside its own item.
                 if(Intersect(path[i - 1], path[i], (i == num - 1), rects, out isect, out p0, out p1)) {
-                    List<Point> temp;
+                    List<Point> rest;
                     // A corner equal to the current start would recurse on the same point, so it
                     // is skipped.
                     if (p0 != from) {
-                        temp = FindPath(p0, GetDirection(isect, p0), to, dirTo, rects, depth + 1, offset);
-                        if (temp != null) {
-                            List<Point> tmp = path.GetRange(0, i);
-                            tmp.Add(isect);
-                            tmp.AddRange(temp);
-                            finds.Add(tmp);
+                        rest = FindPath(p0, GetDirection(isect, p0), to, dirTo, rects, depth + 1, offset);
+                        if (rest != null) {
+                            List<Point> candidate = path.GetRange(0, i);
+                            candidate.Add(isect);
+                            candidate.AddRange(rest);
+                            finds.Add(candidate);
                         }
                     }
                     
-                    temp = (p1 != from) ? FindPath(p1, GetDirection(isect, p1), to, dirTo, rects, depth + 1, offset) : null;
-                    if (temp != null) {
-                        List<Point> tmp = path.GetRange(0, i);
-                        tmp.Add(isect);
-                        tmp.AddRange(temp);
-                        finds.Add(tmp);
+                    rest = (p1 != from) ? FindPath(p1, GetDirection(isect, p1), to, dirTo, rects, depth + 1, offset) : null;
+                    if (rest != null) {
+                        List<Point> candidate = path.GetRange(0, i);
+                        candidate.Add(isect);
+                        candidate.AddRange(rest);
+                        finds.Add(candidate);
                     }
                     // Only the first blocked segment is handled here; later ones are resolved
                     // inside the recursive calls.
