@@ -33,9 +33,9 @@ class GatePanel : BasePanel
 		});
 		this.cboOperator.SelectedIndexChanged += new EventHandler(cboOperator_SelectedIndexChanged);
 
-		Label label1 = new Label();
-		label1.AutoSize = true;
-		label1.Text = Resources.Delay;
+		Label delayLabel = new Label();
+		delayLabel.AutoSize = true;
+		delayLabel.Text = Resources.Delay;
 		this.nuDelay = new NumericUpDown();
 		this.nuDelay.DecimalPlaces = 0;
 		this.nuDelay.Width = 50;
@@ -56,9 +56,9 @@ class GatePanel : BasePanel
 		}
 		this.cboOperator.Location = new Point(3, 3);
 		this.Controls.Add(this.cboOperator);
-		label1.Location = new Point(3, this.cboOperator.Bottom + 6);
-		this.Controls.Add(label1);
-		this.nuDelay.Location = new Point(label1.Right + 3, this.cboOperator.Bottom + 3);
+		delayLabel.Location = new Point(3, this.cboOperator.Bottom + 6);
+		this.Controls.Add(delayLabel);
+		this.nuDelay.Location = new Point(delayLabel.Right + 3, this.cboOperator.Bottom + 3);
 		this.Controls.Add(this.nuDelay);
 		// Widen whichever control is narrower so both right edges line up.
 		if (this.nuDelay.Right < this.cboOperator.Right)

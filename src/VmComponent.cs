@@ -89,8 +89,8 @@ namespace RobotStudio.UI.SmartComponents {
             }
 
             // Property view models are disposed here. Signal view models are not.
-            foreach (VmDynamicProperty vmWatcher in _properties) {
-                vmWatcher.Dispose();
+            foreach (VmDynamicProperty vmProperty in _properties) {
+                vmProperty.Dispose();
             }
 
             ProjectObject.ProjectObjectChanged -= ProjectObject_ProjectObjectChanged;
