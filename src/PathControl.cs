@@ -528,10 +528,10 @@ namespace RobotStudio.UI.SmartComponents
         var otherItems = new List<Rect>();
         foreach(object obj in DesignerCanvas.GetDesignerCanvas(this).Children)
         {
-          ComponentControl tc = obj as ComponentControl;
-          if(tc != null)
+          ComponentControl componentCtrl = obj as ComponentControl;
+          if(componentCtrl != null)
           {
-            otherItems.Add(DesignerCanvas.GetActualRect(tc));
+            otherItems.Add(DesignerCanvas.GetActualRect(componentCtrl));
           }
         }
 
